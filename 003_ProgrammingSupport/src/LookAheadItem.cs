@@ -1,0 +1,10 @@
+namespace ProgrammingSupport
+{
+	class LookAheadItem
+	{
+		public int	ID;
+
+		public LookAheadItem()
+		{	}
+	}
+}
