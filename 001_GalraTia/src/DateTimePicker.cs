@@ -410,8 +410,8 @@ namespace GalraTia
           case 0: // MonthName
             switch (Variant.ToIntRange(m_DisplayDateFormatDFMF.get_Value(0), 0, 3, 0)) 
             {   
-              case 0: datestring = "dddd','MMMM d',' yyyy"; break;
-              case 1: datestring = "dddd','MMMM dd',' yyyy"; break;
+              case 0: datestring = "dddd',' MMMM d',' yyyy"; break;
+              case 1: datestring = "dddd',' MMMM dd',' yyyy"; break;
               case 2: datestring = "dddd',' d MMMM',' yyyy"; break;
               case 3: datestring = "dddd',' dd MMMM',' yyyy"; break;
             };
@@ -696,7 +696,7 @@ namespace GalraTia
               if (ch == 'c')
               {
                 i++;
-                // Steps past the 'c' and requires the literal "%y" next. i then moves past it, and
+                // Steps past the 'c' and requires the literal "%y" next. i then moves onto its 'y', and
                 // the for loop's own increment lands on the character after the "%y".
                 if (i+2<=nc && formatString.Substring(i,2)=="%y") 
                 {
@@ -705,7 +705,7 @@ namespace GalraTia
                     return "Only one instance of specifier '%c%y' allowed in format string";
                   } // if
                   hash.Add("cy",1);
-                  i+=2;
+                  i+=1;
                 }
                 else
                 {
@@ -720,9 +720,7 @@ namespace GalraTia
                 {
                   return "After '%s', one of the characters \"d m h y H M S\" is expected. Position "+i+": near '"+formatString.Substring(i)+"'";
                 } // if
-                // Together with the for loop's increment, this skips both the 's' and the letter
-                // after it.
-                i++;
+                // i points at the letter after the 's'; the for loop's increment steps past it.
               }
               else if (ch == 'A')
               {
@@ -781,6 +779,7 @@ namespace GalraTia
                 {
                   return "Illegal set-identifier after '%A' in format string at position "+i+": near '"+formatString.Substring(i)+"'";
                 } // if
+                i--; // back onto the set name's closing '|': the for loop's increment steps past it
               }
               else
               {

@@ -98,10 +98,10 @@ namespace GalraTia
                     if ( firstComma >= 0 )
                     {
                         string fontName = font.Substring( 0, firstComma );
-                        int lastComma = font.LastIndexOf( ',' );
-                        // With only one comma the size runs to the end of the string, as in
-                        // "Arial,10".
-                        if ( lastComma == firstComma )
+                        // The size ends at the next comma, or with only one comma at the end of the
+                        // string, as in "Arial,10".
+                        int lastComma = font.IndexOf( ',', firstComma + 1 );
+                        if ( lastComma < 0 )
                         {
                             lastComma = font.Length;
                         }
