@@ -83,7 +83,7 @@ namespace GalraTia
 
         /// <summary>
         /// Parses "name,size" with optional ",bold", ",italic" and ",underlined" flags. Example:
-        /// "Arial,10,bold" takes the size from between the first and last commas, giving 10 bold.
+        /// "Arial,10,bold,italic" takes the size from between the first and second commas, giving 10 bold italic.
         /// Any parse failure or a missing comma yields Arial 8.
         /// </summary>
         public static Font ToFont( object o )
