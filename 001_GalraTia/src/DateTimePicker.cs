@@ -1006,8 +1006,8 @@ namespace GalraTia
       this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
       this.Controls.Add(this.m_DateTimePicker);
 			this.Name = "DateTimePicker";
-      this.KeyDown += new System.Windows.Forms.KeyEventHandler(this.DateTimePicker_KeyDown);
-      this.PreviewKeyDown += new System.Windows.Forms.PreviewKeyDownEventHandler(this.DateTimePicker_PreviewKeyDown);
+      this.m_DateTimePicker.KeyDown += new System.Windows.Forms.KeyEventHandler(this.DateTimePicker_KeyDown);
+      this.m_DateTimePicker.PreviewKeyDown += new System.Windows.Forms.PreviewKeyDownEventHandler(this.DateTimePicker_PreviewKeyDown);
 			this.ResumeLayout(false);
 
     }

@@ -1,4 +1,6 @@
 using System;
+using System.Reflection;
+using System.Windows.Forms;
 using Xunit;
 using AimmsNetContainer;
 using Picker = System.Windows.Forms.DateTimePicker;
@@ -41,6 +43,16 @@ namespace Tests.GalraTia
             picker.Reports.Clear();
             inner.Value = new DateTime(2024, 7, 1);
             Assert.Equal(new[] { "Identifier = 2024-07-01 00:00:00", "Run On change: Plan", "NotifyObjectDataChange" }, picker.Reports);
+        }
+
+        [Fact]
+        public void TabOnThePickerIsReportedToTheHost()
+        {
+            var picker = new ControlFixture<global::GalraTia.DateTimePicker>();
+            Picker inner = picker.Inner<Picker>("m_DateTimePicker");
+            typeof(Control).GetMethod("OnPreviewKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(inner, new object[] { new PreviewKeyDownEventArgs(Keys.Tab | Keys.Shift) });
+            Assert.Equal(new[] { "NotifyKeyPress 9 1" }, picker.Reports);
         }
 
         [Theory]
