@@ -472,6 +472,14 @@ namespace ProgrammingSupport
 	[ComVisible(false)]
 	public class DefinedLanguageBRAVOZA : DefinedLanguage
 	{
+		// Positions in the definition's styles of the unknown identifier style and of the style
+		// of an identifier being typed.
+		public enum SECTION_NAMES
+		{
+			SN_UNKNOWN = 23,
+			SN_FOLLOWING = 24
+		}
+
 		BRAVOZAParser m_parser;
 
 		string m_strLanguageDef;

@@ -4,6 +4,18 @@ using ActiproSoftware.SyntaxEditor;
 namespace ProgrammingSupport
 {
 	/// <summary>
+	/// The tokens a reference is read from, as Bravoza token ids.
+	/// </summary>
+	public enum eReferenceTokenType
+	{
+		IdentifierText = BravozaTokenIds.IdentifierToken,
+		QuotedIdentifierText = BravozaTokenIds.LabelDefaultToken,
+		PathSepSlash = BravozaTokenIds.DotToken,
+		PathSepBackSlash = BravozaTokenIds.DoubleColonToken,
+		BracketEndText = BravozaTokenIds.BracketEndToken
+	}
+
+	/// <summary>
 	/// Summary description for PreviousReferenceFinder.
 	/// </summary>
 	public class PreviousReferenceFinder

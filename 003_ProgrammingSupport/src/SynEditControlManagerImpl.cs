@@ -462,7 +462,7 @@ public class SynEditControlManagerImpl : SyntaxSupport
 	{
 		try
 		{
-			int numLanguages = (int)DefinedLanguage.Languages.LANG_NUM;
+			int numLanguages = (int)DefinedLanguage.Languages.NUM_LANGUAGES;
 			m_language = new DefinedLanguage[numLanguages];
 
 			for(int i=0;i<numLanguages;++i)
@@ -818,6 +818,22 @@ public class SynEditControlManagerImpl : SyntaxSupport
 		set_MiscSettings_noNotify( miscSettings );
 
 		NotifySettingsChanged();
+	}
+}
+
+// --
+// Reads the settings a former version of this assembly wrote: its types bind to this version.
+// --
+public class MultiVersionDeserializationBinder : SerializationBinder
+{
+	public override Type BindToType(string assemblyName, string typeName)
+	{
+		Assembly current = Assembly.GetExecutingAssembly();
+		if (new AssemblyName(assemblyName).Name == current.GetName().Name)
+		{
+			return current.GetType(typeName);
+		}
+		return Type.GetType(typeName + ", " + assemblyName);
 	}
 }
 

@@ -11,6 +11,18 @@ using System.Windows.Forms;
 namespace ProgrammingSupport
 {
    /// <summary>
+   /// Tells DetermineMember which lookup a name gets.
+   /// </summary>
+   class TokenHint
+   {
+        public const int NONE = 0;
+        public const int PROPERTY = 1;
+        public const int ARGUMENT = 2;
+        public const int OPTION = 3;
+        public const int UNIT = 4;
+   }
+
+   /// <summary>
    /// Recursive-descent colorizer over the editor's token stream. The parser state is the current
    /// prefix table and the current scope, plus a stack of argument owners for nested '[...]' calls
    /// and a small lookahead cache of token ids.

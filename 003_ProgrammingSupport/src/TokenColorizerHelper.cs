@@ -327,6 +327,31 @@ namespace ProgrammingSupport
     #endregion
 
     /// <summary>
+    /// The host's values for the scope ("Flag") of each member ISyntaxSupport.GetMembers returns.
+    /// HideList, the highest, is added to a scope to keep the member out of completion lists.
+    /// </summary>
+    public class SynGlobalAccess
+    {
+        public enum ExternalMemberScopeFlags
+        {
+            Public = 0,
+            Private = 1,
+            Argument = 2,
+            Property = 3,
+            Unit = 4,
+            HideList = 8
+        }
+    }
+
+    /// <summary>
+    /// The language index of an editor whose language the host has not set, LANG_NONE.
+    /// </summary>
+    public enum Languages
+    {
+        LANGUAGE_UNKNOWN = DefinedLanguage.Languages.LANG_NONE
+    }
+
+    /// <summary>
     /// The values match the int used by GetLiteralCheckStyle and SetLiteralCheckStyle.
     /// </summary>
     public enum LiteralElementCheckStyle

@@ -14,8 +14,11 @@ namespace Host
             {
                 case "control":
                     return ControlVerb.Run(args);
+                case "editor":
+                    return EditorVerb.Run(args);
                 default:
                     Console.Error.WriteLine("usage: Host.exe control <DateTimePicker|MonthView|Slider|DocumentViewer> [\"Property name=value\" ...]");
+                    Console.Error.WriteLine("       Host.exe editor <file> [<script>]");
                     return 2;
             }
         }
