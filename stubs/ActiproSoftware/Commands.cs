@@ -22,13 +22,12 @@ namespace ActiproSoftware.SyntaxEditor.Commands
 		public abstract void Execute(EditCommandContext context);
 	}
 
-	/// <summary>The command of the Return key; a single-line document takes no line break.</summary>
+	/// <summary>The command of the Return key.</summary>
 	public class InsertLineBreakCommand : EditCommand
 	{
 		public override void Execute(EditCommandContext context)
 		{
-			if (context.Document.Multiline)
-				context.View.InsertText("\n");
+			context.View.InsertText("\n");
 		}
 	}
 

@@ -133,11 +133,14 @@ namespace ActiproSoftware.SyntaxEditor
 			Replace(m_selection.Min, m_selection.Max, text);
 		}
 
-		// Keys do not change a read-only document; calls of the program do.
+		// Keys do not change a read-only document, nor break the line of a single-line one;
+		// calls of the program do.
 		internal void Replace(int min, int max, string text)
 		{
 			Document document = m_editor.Document;
-			if (m_editor.UserEdit && document.ReadOnly)
+			if (m_editor.UserEdit && !document.Multiline)
+				text = text.Replace("\r", "").Replace("\n", "");
+			if (m_editor.UserEdit && document.ReadOnly || min == max && text.Length == 0)
 				return;
 			int length = document.Replace(min, max - min, text, false);
 			m_selection.Select(min + length, min + length);
