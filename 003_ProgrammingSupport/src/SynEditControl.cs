@@ -580,17 +580,18 @@ namespace ProgrammingSupport {
             else if(syntaxEditor.IntelliPrompt.CodeSnippets.IsActive) {
                 // Escape ends snippet field editing. All other keys are left to the snippet
                 // session.
-                if(e.KeyValue == (char)Keys.Escape) {
+                if(e.KeyCode == Keys.Escape) {
                     syntaxEditor.IntelliPrompt.CodeSnippets.Cancel();
                 }
                 return;
             }
-            switch ((Keys)e.KeyValue) {
+            // KeyCode is the key without its modifiers (Mono's KeyValue keeps them).
+            switch (e.KeyCode) {
                 case Keys.Return:
                     // Ctrl+Return goes to the host only when special keys are wanted, for example
                     // to run the input. Plain Return always inserts a line break.
                     if(m_bWantSpecial && e.Control) {
-                        e.Handled = m_callBack.OnKeyDown(e.Alt, e.Control, e.Shift, e.KeyValue);
+                        e.Handled = m_callBack.OnKeyDown(e.Alt, e.Control, e.Shift, (int)e.KeyCode);
                     }
                     break;
                 case Keys.Tab:
@@ -598,7 +599,7 @@ namespace ProgrammingSupport {
                     // navigation. With it, Tab may expand a snippet abbreviation and falls back to
                     // a normal tab when no snippet matches.
                     if(!syntaxEditor.AcceptsTab) {
-                        e.Handled = m_callBack.OnKeyDown(e.Alt, e.Control, e.Shift, e.KeyValue);
+                        e.Handled = m_callBack.OnKeyDown(e.Alt, e.Control, e.Shift, (int)e.KeyCode);
                     }
                     else if(SynEditControlManagerImpl.Singleton().Settings.TabActivatesSnippets) {
                         e.Handled = syntaxEditor_InsertSnippet(false);
@@ -609,12 +610,12 @@ namespace ProgrammingSupport {
                     // can use them for history or moving between controls. Elsewhere they move the
                     // caret.
                     if(syntaxEditor.Caret.Position.Line == 0 && m_bWantSpecial) {
-                        e.Handled = m_callBack.OnKeyDown(e.Alt, e.Control, e.Shift, e.KeyValue);
+                        e.Handled = m_callBack.OnKeyDown(e.Alt, e.Control, e.Shift, (int)e.KeyCode);
                     }
                     break;
                 case Keys.Down:
                     if(syntaxEditor.Caret.Position.Line == syntaxEditor.Document.Lines.Count - 1 && m_bWantSpecial) {
-                        e.Handled = m_callBack.OnKeyDown(e.Alt, e.Control, e.Shift, e.KeyValue);
+                        e.Handled = m_callBack.OnKeyDown(e.Alt, e.Control, e.Shift, (int)e.KeyCode);
                     }
                     break;
                 default:

@@ -91,6 +91,8 @@ namespace Tests.ProgrammingSupport
             manager.SetFolder(Path.Combine(Path.GetTempPath(), "ProgrammingSupportTests", "settings"), 3);
             manager.SetBravozaLanguageDefinition(File.ReadAllText(Path.Combine(here, "BravozaLanguage.xml")));
             manager.SetCommentLanguageDefinition(File.ReadAllText(Path.Combine(here, "CommentLanguage.xml")));
+            using (System.Drawing.Bitmap icons = new System.Drawing.Bitmap(32, 16))
+                manager.SetTokenIconsBitmap(icons.GetHbitmap(), 16, 16);
             return manager;
         }
 

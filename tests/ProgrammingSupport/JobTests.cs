@@ -32,6 +32,7 @@ namespace Tests.ProgrammingSupport
             Assert.Contains("fontChanged " + Editor.Manager.fontHeight, callback.Calls);
             Assert.Contains("NotifyIsChanged 3 24", callback.Calls);
             Assert.Equal("BRAVOZA_IDTYPE_PARAMETER", Editor.Style(control, "Demand"));
+            Assert.Equal(2, SynEditControlManagerImpl.Singleton().IdentifierTypesImgList.Images.Count);
             Editor.Close(control);
         }
 
@@ -260,6 +261,12 @@ namespace Tests.ProgrammingSupport
             Editor.Press(control, Keys.Tab);
             Assert.Equal("ax\n\tb\n", control.Contents);
             Assert.Contains("OnKeyDown " + (int)Keys.Tab, callback.Calls);
+            // A key the host handles in KeyDown goes no further.
+            control.WantSpecial = true;
+            callback.HandleKeys = true;
+            Editor.Press(control, Keys.Control | Keys.Return);
+            Assert.Contains("OnKeyDown " + (int)Keys.Return, callback.Calls);
+            Assert.Equal("ax\n\tb\n", control.Contents);
             Editor.Close(control);
         }
     }
