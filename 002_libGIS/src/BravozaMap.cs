@@ -715,6 +715,7 @@ namespace libGIS
                     // Set source on the CarbonTools level
                     m_Map.SetSource(sourceIndex, source.Properties.Source);
                     m_Map.SetProxy(sourceIndex, source.Properties.Proxy);
+                    m_Map.SetVersion(sourceIndex, source.Properties.Version);
                     m_Map.SetAuthentication(sourceIndex, source.Properties.Username, source.Properties.Password);
                     if (source.Properties.ImageCoordinatesSet)
                         m_Map.SetImageCoordinates(sourceIndex, source.Properties.ImageGisX0, source.Properties.ImageGisY0, source.Properties.ImageGisX1, source.Properties.ImageGisY1);

@@ -88,6 +88,7 @@ namespace libGIS
             } catch {
                 MessagesLog.Add("Error retrieving data from " + SourceName());
                 IsUpToDate = true;
+                IsBeingRetrieved = false;
                 return;
             }
             IsUpToDate = true;

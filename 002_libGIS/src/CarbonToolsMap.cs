@@ -447,6 +447,13 @@ namespace libGIS
                 m_Contents[sourceIndex].SetProxy(proxy);
             }
         }
+        public void SetVersion(int sourceIndex, string version)
+        {
+            if ((sourceIndex >= 0) && (sourceIndex < m_Contents.Count))
+            {
+                m_Contents[sourceIndex].SetVersion(version);
+            }
+        }
         public void SetAuthentication(int sourceIndex, string username, string password)
         {
             if ((sourceIndex >= 0) && (sourceIndex < m_Contents.Count))

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using std;
 using CarbonTools.Core;
 using CarbonTools.Content.Microsoft;
 using CarbonTools.Content.OpenStreet;

@@ -1,4 +1,3 @@
-using std;
 using CarbonTools.Core;
 using CarbonTools.Drawing;
 using CarbonTools.Content.ESRI;
@@ -39,6 +38,7 @@ namespace libGIS
         CARBONTOOLS_MODE_FILE = 5,
         CARBONTOOLS_MODE_YAHOO = 6,
         CARBONTOOLS_MODE_VIRTUALEARTH = 7,
-        CARBONTOOLS_MODE_OPENSTREET = 8
+        CARBONTOOLS_MODE_OPENSTREET = 8,
+        CARBONTOOLS_MODE_INVALID = -1
     };
 }

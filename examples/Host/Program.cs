@@ -14,8 +14,11 @@ namespace Host
             {
                 case "control":
                     return ControlVerb.Run(args);
+                case "map":
+                    return MapVerb.Run(args);
                 default:
                     Console.Error.WriteLine("usage: Host.exe control <DateTimePicker|MonthView|Slider|DocumentViewer> [\"Property name=value\" ...]");
+                    Console.Error.WriteLine("       Host.exe map <script>");
                     return 2;
             }
         }
