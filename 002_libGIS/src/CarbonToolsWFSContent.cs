@@ -124,7 +124,7 @@ namespace libGIS
 			{
 				return;
 			}
-			if(IsValidUrl(source))
+			if(!IsValidUrl(source))
 			{
 				return;
 			}

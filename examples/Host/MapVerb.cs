@@ -60,7 +60,8 @@ namespace Host
                     if (parameters[i].ParameterType.IsByRef)
                         report += " " + parameters[i].Name + "=" + Convert.ToString(values[i], CultureInfo.InvariantCulture);
                 Console.WriteLine(report);
-                Application.DoEvents();
+                if (window != null)
+                    Application.DoEvents();
             }
             if (window != null)
                 Application.Run(window);

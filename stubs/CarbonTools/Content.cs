@@ -60,28 +60,48 @@ namespace CarbonTools.Content
         /// </summary>
         protected void Run(Func<Data> work, bool synchronous)
         {
-            int request;
-            lock (this)
+            int request = Begin();
+            ThreadStart finish = () =>
             {
-                request = ++m_Request;
-                State = HandlerState.Working;
-            }
+                Data data = null;
+                Exception error = null;
+                try { data = work(); }
+                catch (Exception e) { error = e; }
+                End(request, data, error, synchronous);
+            };
             if (synchronous)
-                Finish(request, work, true);
+                finish();
             else
-                new Thread(() => Finish(request, work, false)) { IsBackground = true }.Start();
+                new Thread(finish) { IsBackground = true }.Start();
         }
 
-        private void Finish(int request, Func<Data> work, bool synchronous)
+        protected int Begin()
         {
-            Data data = null;
-            Exception error = null;
-            try { data = work(); }
-            catch (Exception e) { error = e; }
             lock (this)
             {
-                if (request != m_Request) return;
+                State = HandlerState.Working;
+                return ++m_Request;
+            }
+        }
+
+        /// <summary>
+        /// Makes data the request's Data so far; false once the request was aborted or followed by another.
+        /// </summary>
+        protected bool Publish(int request, Data data)
+        {
+            lock (this)
+            {
+                if (request != m_Request) return false;
                 Data = data;
+                return true;
+            }
+        }
+
+        protected void End(int request, Data data, Exception error, bool synchronous)
+        {
+            lock (this)
+            {
+                if (!Publish(request, data)) return;
                 State = error == null ? HandlerState.Done : HandlerState.Error;
             }
             if (error != null)
@@ -175,8 +195,10 @@ namespace CarbonTools.Content.OGC.GML
                     settings.Schemas = m_Source.Schemas;
                     settings.ValidationType = ValidationType.Schema;
                 }
+                XmlDocument document = new XmlDocument();
                 using (XmlReader reader = XmlReader.Create(m_Source.FullFileName, settings))
-                    return GMLReader.Read(reader);
+                    document.Load(reader);
+                return GMLReader.Read(document);
             }, true);
         }
     }
@@ -190,10 +212,8 @@ namespace CarbonTools.Content.OGC.GML
     {
         private static readonly GeometryFactory m_Factory = new GeometryFactory();
 
-        public static DataFeatures Read(XmlReader reader)
+        public static DataFeatures Read(XmlDocument document)
         {
-            XmlDocument document = new XmlDocument();
-            document.Load(reader);
             DataFeatures data = new DataFeatures();
             Collect(document.DocumentElement, data.Features);
             return data;

@@ -1,6 +1,5 @@
 using System;
 using System.Drawing;
-using System.Threading;
 using System.Windows.Forms;
 using libGIS;
 using Xunit;
@@ -8,6 +7,7 @@ using static Tests.LibGIS.MapFiles;
 
 namespace Tests.LibGIS
 {
+    [Collection("libGIS")]
     public class GISMapTests
     {
         static readonly Color Red = Color.FromArgb(255, 0, 0), Black = Color.FromArgb(0, 0, 0), Clear = Color.FromArgb(0);
@@ -69,45 +69,12 @@ namespace Tests.LibGIS
         {
             GISMap map = new GISMap();
             Add(map, "shapes", ESRI, Shapes, "squares");
-            int paints = 0;
-            Form form = new Form();
-            form.StartPosition = FormStartPosition.Manual;
-            form.Location = new Point(0, 0);
-            form.ClientSize = new Size(200, 200);
-            form.Paint += (sender, e) =>
+            using (Form form = Window(map))
             {
-                IntPtr hdc = e.Graphics.GetHdc();
-                map.Draw(hdc, form.Handle, -20, -20, 20, 20, 0, 0, 200, 200, 200, 200);
-                e.Graphics.ReleaseHdc(hdc);
-                paints++;
-            };
-            form.Show();
-            try
-            {
-                Assert.True(Shows(Screen(form, () => paints > 0), 125, 75, Red));
-                int before = paints;
+                Assert.True(Shows(Shown(form, s => Shows(s, 125, 75, Red)), 125, 75, Red));
                 map.SetVisibility("squares", false);
-                Assert.False(Shows(Screen(form, () => paints > before), 125, 75, Red));
+                Assert.False(Shows(Shown(form, s => !Shows(s, 125, 75, Red)), 125, 75, Red));
             }
-            finally
-            {
-                form.Close();
-            }
-        }
-
-        // Lets the window paint until done says so (five seconds at most), then takes what its client area shows.
-        static Bitmap Screen(Form form, Func<bool> done)
-        {
-            for (int i = 0; i < 100 && !done(); i++)
-            {
-                Application.DoEvents();
-                Thread.Sleep(50);
-            }
-            Assert.True(done());
-            Bitmap shown = new Bitmap(200, 200);
-            using (Graphics g = Graphics.FromImage(shown))
-                g.CopyFromScreen(form.PointToScreen(Point.Empty), Point.Empty, shown.Size);
-            return shown;
         }
 
         [Fact]

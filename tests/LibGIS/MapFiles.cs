@@ -2,10 +2,13 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using System.Threading;
+using System.Windows.Forms;
 using libGIS;
 using NetTopologySuite.Features;
 using NetTopologySuite.Geometries;
 using NetTopologySuite.IO.Esri;
+using Point = System.Drawing.Point;
 
 namespace Tests.LibGIS
 {
@@ -73,6 +76,39 @@ namespace Tests.LibGIS
                     if (image.GetPixel(i, j).ToArgb() == color.ToArgb())
                         return true;
             return false;
+        }
+
+        // A window that draws the box on each paint, as the host does.
+        public static Form Window(IGISMap map)
+        {
+            Form form = new Form();
+            form.StartPosition = FormStartPosition.Manual;
+            form.Location = new Point(0, 0);
+            form.ClientSize = new Size(200, 200);
+            form.Paint += (sender, e) =>
+            {
+                IntPtr hdc = e.Graphics.GetHdc();
+                map.Draw(hdc, form.Handle, -20, -20, 20, 20, 0, 0, 200, 200, 200, 200);
+                e.Graphics.ReleaseHdc(hdc);
+            };
+            form.Show();
+            return form;
+        }
+
+        // Lets the window paint until what it shows passes the check (ten seconds at most), and returns what it shows.
+        public static Bitmap Shown(Form form, Func<Bitmap, bool> check)
+        {
+            Bitmap shown = new Bitmap(200, 200);
+            for (int i = 0; i < 200; i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(50);
+                using (Graphics g = Graphics.FromImage(shown))
+                    g.CopyFromScreen(form.PointToScreen(Point.Empty), Point.Empty, shown.Size);
+                if (check(shown))
+                    break;
+            }
+            return shown;
         }
 
         public static int Errors(IGISMap map)
