@@ -2,7 +2,6 @@
 // and the data that handlers deliver.
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using CarbonTools.Core;
 using NetTopologySuite.Geometries;
 
