@@ -781,20 +781,12 @@ namespace ProgrammingSupport {
             }
             switch ((TokenKeys)token.ID) {
                 case TokenKeys.AssignmentOperator:
-                case TokenKeys.BraceBegin:
-                case TokenKeys.BraceEnd:
                 case TokenKeys.BracketBegin:
                 case TokenKeys.BracketEnd:
                 case TokenKeys.ClosureOperator:
-                case TokenKeys.CommaToken:
-                case TokenKeys.Delimiter:
                 case TokenKeys.Descriptor:
                 case TokenKeys.FunctionReference:
-                case TokenKeys.Infix:
-                case TokenKeys.Keyword:
                 case TokenKeys.Label:
-                case TokenKeys.ParenBegin:
-                case TokenKeys.ParenEnd:
                 case TokenKeys.Prefix:
                 case TokenKeys.Reference:
                 case TokenKeys.RelationalOperator:

@@ -410,8 +410,8 @@ namespace ActiproSoftware.SyntaxEditor
 		public int StartOffset { get; private set; }
 		public int Length { get; private set; }
 
-		/// <summary>The offset of the token's last character.</summary>
-		public int EndOffset { get { return StartOffset + Length - 1; } }
+		/// <summary>The offset of the token's last character; the empty token after the last one ends where it starts.</summary>
+		public int EndOffset { get { return StartOffset + Math.Max(Length, 1) - 1; } }
 
 		public bool IsWhitespace { get; private set; }
 		public LexicalState LexicalState { get; private set; }

@@ -33,12 +33,12 @@ namespace ActiproSoftware.SyntaxEditor
 	}
 
 #pragma warning disable 67 // the popups, margins and mouse events come with later work
-	public class SyntaxEditor : Control
+	public partial class SyntaxEditor : Control
 	{
 		Document m_document;
 		EditorView m_view;
 		Caret m_caret;
-		IntelliPrompt m_intelliPrompt = new IntelliPrompt();
+		IntelliPrompt m_intelliPrompt;
 		VScrollBar m_vScroll = new VScrollBar();
 		int m_firstLine;
 		int m_suspended;
@@ -56,6 +56,7 @@ namespace ActiproSoftware.SyntaxEditor
 				| ControlStyles.Selectable | ControlStyles.ResizeRedraw, true);
 			m_view = new EditorView(this);
 			m_caret = new Caret(this);
+			m_intelliPrompt = new IntelliPrompt(this);
 			m_vScroll.Dock = DockStyle.Right;
 			m_vScroll.Cursor = Cursors.Default;
 			m_vScroll.Scroll += (sender, e) => { m_firstLine = m_vScroll.Value; Invalidate(); };
@@ -426,7 +427,7 @@ namespace ActiproSoftware.SyntaxEditor
 				e.SuppressKeyPress = true;
 				return;
 			}
-			EditCommand command = CommandFor(e.KeyData);
+			EditCommand command = InterceptKey(e.KeyData) ? null : CommandFor(e.KeyData);
 			if (command == null)
 				return;
 			e.Handled = true;
@@ -442,6 +443,7 @@ namespace ActiproSoftware.SyntaxEditor
 			char c = e.KeyChar;
 			e.Handled = true;
 			RunTyped(m_keyData, new KeyCommand(context => context.View.InsertText(c.ToString())));
+			AfterTyped(c);
 		}
 
 		void RunTyped(Keys keyData, EditCommand command)
@@ -461,6 +463,7 @@ namespace ActiproSoftware.SyntaxEditor
 				m_userEdit = false;
 			}
 			m_view.ScrollToCaret();
+			AfterCommand();
 		}
 
 		EditCommand CommandFor(Keys keyData)
@@ -529,7 +532,7 @@ namespace ActiproSoftware.SyntaxEditor
 		{
 			base.OnMouseDown(e);
 			Focus();
-			if (e.Button != MouseButtons.Left)
+			if (MouseDownHandled(e) || e.Button != MouseButtons.Left)
 				return;
 			int offset = m_document.PositionToOffset(m_view.PositionFromLocation(e.Location, LocationToOffsetAlgorithm.Default));
 			m_view.Selection.Select((ModifierKeys & Keys.Shift) != 0 ? m_view.Selection.StartOffset : offset, offset);
@@ -539,6 +542,7 @@ namespace ActiproSoftware.SyntaxEditor
 		protected override void OnMouseMove(MouseEventArgs e)
 		{
 			base.OnMouseMove(e);
+			TrackHover(e.Location);
 			if (m_dragging)
 			{
 				int offset = m_document.PositionToOffset(m_view.PositionFromLocation(e.Location, LocationToOffsetAlgorithm.Default));
@@ -570,6 +574,7 @@ namespace ActiproSoftware.SyntaxEditor
 		protected override void OnLostFocus(EventArgs e)
 		{
 			base.OnLostFocus(e);
+			ClosePopups();
 			Invalidate();
 		}
 	}
