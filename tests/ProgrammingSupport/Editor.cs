@@ -64,9 +64,9 @@ namespace Tests.ProgrammingSupport
         public void NotifyIsChanged(int lines, int characters) { Calls.Add("NotifyIsChanged " + lines + " " + characters); }
         public void GotFocus() { }
         public void LostFocus() { }
-        public bool getTooltipText(string text, int start, int end, out string tip) { tip = ""; return false; }
+        public bool getTooltipText(string text, int start, int end, out string tip) { Calls.Add("getTooltipText " + text + " " + start + " " + end); tip = ""; return false; }
         public bool getProfilerMarginTooltipText(int line, out string tip) { tip = ""; return false; }
-        public void showContextMenu(int x, int y) { }
+        public void showContextMenu(int x, int y) { Calls.Add("showContextMenu " + x + " " + y); }
         public void showIndicatorMarginContextMenu(int x, int y, int line) { }
         public void showProfilerMarginContextMenu(int x, int y, int line) { }
         public bool getProfilerMarginData(int line, out string data) { data = ""; return false; }
