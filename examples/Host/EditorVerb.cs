@@ -32,6 +32,10 @@ namespace Host
                 manager.SetTokenIconsBitmap(icons.GetHbitmap(), 16, 16);
 
             ISynEditControl editor = manager.createSynEditControl();
+            // The snippet folder, as a user sets it in the settings.
+            MiscSettings settings = SynEditControlManagerImpl.Singleton().Settings;
+            settings.SnippetFolder = Path.Combine(here, "Snippets");
+            SynEditControlManagerImpl.Singleton().Settings = settings;
             editor.Initialize(new Notifications());
             editor.Language = 1;
             editor.MultiLineFeatures = true;

@@ -129,7 +129,7 @@ namespace ActiproSoftware.SyntaxEditor
 			m_start = offset;
 			m_visible = true;
 			Rectangle bounds = Editor.SelectedView.GetCharacterBounds(offset);
-			m_popup.ShowAt(Editor, new Point(bounds.Left, bounds.Bottom));
+			m_popup.ShowAt(Editor, new Point(bounds.Left, bounds.Bottom), bounds.Height);
 			Follow();
 		}
 
@@ -274,7 +274,7 @@ namespace ActiproSoftware.SyntaxEditor
 			Visible = true;
 			m_popup.Markup = m_info.Markup;
 			Rectangle bounds = m_editor.SelectedView.GetCharacterBounds(offset);
-			m_popup.ShowAt(m_editor, new Point(bounds.Left, bounds.Bottom + 2));
+			m_popup.ShowAt(m_editor, new Point(bounds.Left, bounds.Bottom + 2), bounds.Height + 4);
 		}
 
 		public void Hide()

@@ -21,8 +21,11 @@ namespace ActiproSoftware.SyntaxEditor
 			Visible = false;
 		}
 
-		/// <summary>Shows the popup at a point of the editor, kept inside the top-level control.</summary>
-		public void ShowAt(Control editor, Point location)
+		/// <summary>
+		/// Shows the popup at a point of the editor, kept inside the top-level control; where it
+		/// does not fit below, it goes above the line (of the height given) the point is under.
+		/// </summary>
+		public void ShowAt(Control editor, Point location, int line = 0)
 		{
 			Control host = editor.TopLevelControl ?? editor;
 			if (Parent != host)
@@ -30,6 +33,8 @@ namespace ActiproSoftware.SyntaxEditor
 			Font = editor.Font;
 			Size = Measure();
 			Point point = host.PointToClient(editor.PointToScreen(location));
+			if (point.Y + Height > host.ClientSize.Height && point.Y - line - Height >= 0)
+				point.Y -= line + Height;
 			Location = new Point(Math.Max(0, Math.Min(point.X, host.ClientSize.Width - Width)), Math.Max(0, Math.Min(point.Y, host.ClientSize.Height - Height)));
 			Visible = true;
 			BringToFront();

@@ -195,7 +195,7 @@ namespace ActiproSoftware.SyntaxEditor
 			m_pickOffset = offset;
 			m_picker.SetItems(m_choices.ConvertAll(snippet => new KeyValuePair<string, int>(snippet.Title, -1)));
 			Rectangle bounds = m_editor.SelectedView.GetCharacterBounds(offset);
-			m_picker.ShowAt(m_editor, new Point(bounds.Left, bounds.Bottom));
+			m_picker.ShowAt(m_editor, new Point(bounds.Left, bounds.Bottom), bounds.Height);
 		}
 
 		void Pick()

@@ -120,7 +120,7 @@ namespace ActiproSoftware.SyntaxEditor
 			if (args.Cancel && !string.IsNullOrEmpty(args.ToolTipText))
 			{
 				m_hoverTip.Markup = args.ToolTipText;
-				m_hoverTip.ShowAt(this, new Point(m_hoverPoint.X, m_hoverPoint.Y + LineHeight));
+				m_hoverTip.ShowAt(this, new Point(m_hoverPoint.X, m_hoverPoint.Y + LineHeight), LineHeight * 2);
 			}
 		}
 
