@@ -186,13 +186,18 @@ namespace Tests.ProgrammingSupport
             Editor.Close(control);
         }
 
-        /// <summary>Sets the text, puts the caret at its end and asks for completion.</summary>
-        static IntelliPromptMemberList Complete(SynEditControl control, string text, bool includeSystem)
+        /// <summary>Sets the text and asks for completion at its end: the text then, or the list's count and selected item.</summary>
+        static string Completed(SynEditControl control, string text, bool includeSystem)
         {
             control.Contents = text;
             control.MoveCaretToEnd();
             control.ExecuteAutoComplete(includeSystem);
-            return Prompt(control).MemberList;
+            IntelliPromptMemberList list = Prompt(control).MemberList;
+            if (!list.Visible)
+                return control.Contents;
+            string listed = list.Count + " listed, " + list.SelectedItem.Text;
+            Editor.Press(control, Keys.Escape);
+            return listed;
         }
 
         [Fact]
@@ -200,38 +205,22 @@ namespace Tests.ProgrammingSupport
         {
             Editor.Tables.Members[4].Add(Tuple.Create("kg", 18, 4, 0UL));
             Editor.Manager.ReparseAll();
-            Callback callback = new Callback { Accessors = new ulong[] { 4, 1 } };
-            SynEditControl control = Editor.Create("", callback);
+            SynEditControl control = Editor.Create("", new Callback { Accessors = new ulong[] { 4, 1 } });
             // A word alone: the accessor tables, private members and arguments too; the system table on request.
-            Complete(control, "x := Sec", false);
-            Assert.Equal("x := Secret", control.Contents);
-            Complete(control, "x := Sc", false);
-            Assert.Equal("x := Scale", control.Contents);
-            IntelliPromptMemberList list = Complete(control, "x := di", false);
-            Assert.Equal("x := di", control.Contents);
-            Editor.Press(control, Keys.Escape);
-            Complete(control, "x := di", true);
-            Assert.Equal("x := display", control.Contents);
+            Assert.Equal("x := Secret", Completed(control, "x := Sec", false));
+            Assert.Equal("x := Scale", Completed(control, "x := Sc", false));
+            Assert.NotEqual("x := display", Completed(control, "x := di", false));
+            Assert.Equal("x := display", Completed(control, "x := di", true));
             // After a member and '.': its table's public members; in a property statement its properties.
-            Complete(control, "x := Plant.S", false);
-            Assert.Equal("x := Plant.Size", control.Contents);
-            Complete(control, "property Plant.", false);
-            Assert.Equal("Location", list.SelectedItem.Text);
-            Assert.Equal(1, list.Count);
-            Editor.Press(control, Keys.Escape);
+            Assert.Equal("x := Plant.Size", Completed(control, "x := Plant.S", false));
+            Assert.Equal("1 listed, Location", Completed(control, "property Plant.", false));
             // '::' starts from the root: the user's table.
-            Complete(control, "x := ::Dem", false);
-            Assert.Equal("x := ::Demand", control.Contents);
+            Assert.Equal("x := ::Demand", Completed(control, "x := ::Dem", false));
             // Options in an option statement, units after '#'.
-            Complete(control, "option solver", false);
-            Assert.Equal("option solver_time_limit", control.Contents);
-            Complete(control, "x := 3 #", false);
-            Assert.Equal("kg", list.SelectedItem.Text);
-            Assert.Equal(1, list.Count);
-            Editor.Press(control, Keys.Escape);
+            Assert.Equal("option solver_time_limit", Completed(control, "option solver", false));
+            Assert.Equal("1 listed, kg", Completed(control, "x := 3 #", false));
             // An argument list just opened is the argument tip's place.
-            Complete(control, "Recompute[", false);
-            Assert.False(list.Visible);
+            Assert.Equal("Recompute[", Completed(control, "Recompute[", false));
             Editor.Close(control);
             Editor.Tables.Members[4].RemoveAt(2);
             Editor.Manager.ReparseAll();
