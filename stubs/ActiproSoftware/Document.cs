@@ -69,7 +69,7 @@ namespace ActiproSoftware.SyntaxEditor
 		}
 	}
 
-	public class Document
+	public partial class Document
 	{
 		static readonly LexicalState s_plainState = new LexicalState("PlainState");
 
@@ -141,6 +141,7 @@ namespace ActiproSoftware.SyntaxEditor
 			text = (text ?? "").Replace("\r\n", "\n").Replace('\r', '\n');
 			string removed = m_text.Substring(offset, length);
 			m_undoRedo.Record(offset, removed, text);
+			Follow(offset, removed, text);
 			m_text = m_text.Substring(0, offset) + text + m_text.Substring(offset + length);
 			m_lineStarts.Clear();
 			m_lineStarts.Add(0);
@@ -288,10 +289,10 @@ namespace ActiproSoftware.SyntaxEditor
 			File.WriteAllText(path, m_text.Replace("\n", Environment.NewLine), encoding);
 		}
 
-		// Shell until the indicator margin is built: no line holds an indicator.
+		/// <summary>The first line from startLine on that holds an indicator of that name, else -1.</summary>
 		public int FindNextLineIndicator(int startLine, string name)
 		{
-			return -1;
+			return m_indicators.FindNext(startLine, name);
 		}
 	}
 
@@ -319,7 +320,7 @@ namespace ActiproSoftware.SyntaxEditor
 			set { m_document.Replace(StartOffset, Length, value, false); }
 		}
 
-		public LineIndicatorCollection Indicators { get { return new LineIndicatorCollection(); } }
+		public LineIndicatorCollection Indicators { get { return m_document.Indicators.AtLine(m_index); } }
 	}
 
 	public class DocumentLineCollection

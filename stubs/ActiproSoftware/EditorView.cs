@@ -1,6 +1,7 @@
 // Stands in for the SyntaxEditor library's editor view: the selection and the edits made through
 // it, the clipboard, line comments, find, and the mapping between points and text positions.
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
@@ -67,30 +68,6 @@ namespace ActiproSoftware.SyntaxEditor
 		}
 	}
 
-	public class DisplayLine
-	{
-		internal DisplayLine(int startOffset)
-		{
-			StartOffset = startOffset;
-		}
-
-		public int StartOffset { get; private set; }
-	}
-
-	/// <summary>Without word wrap each document line is one display line.</summary>
-	public class DisplayLineCollection
-	{
-		Document m_document;
-
-		internal DisplayLineCollection(Document document)
-		{
-			m_document = document;
-		}
-
-		public int Count { get { return m_document.Lines.Count; } }
-		public DisplayLine this[int index] { get { return new DisplayLine(m_document.Lines[index].StartOffset); } }
-	}
-
 	public class EditorView
 	{
 		SyntaxEditor m_editor;
@@ -107,9 +84,19 @@ namespace ActiproSoftware.SyntaxEditor
 		public SyntaxEditor SyntaxEditor { get { return m_editor; } }
 		public Selection Selection { get { return m_selection; } }
 		public FindReplace FindReplace { get { return m_findReplace; } }
-		public DisplayLineCollection DisplayLines { get { return new DisplayLineCollection(m_editor.Document); } }
+		public DisplayLineCollection DisplayLines { get { return new DisplayLineCollection(m_editor.DisplayStarts()); } }
 		public bool HorizontalScrollbarVisible { get { return false; } }
-		public Rectangle Bounds { get { return m_editor.ClientRectangle; } }
+
+		/// <summary>The view: the editor right of the indicator margin.</summary>
+		public Rectangle Bounds
+		{
+			get
+			{
+				Rectangle bounds = m_editor.ClientRectangle;
+				int indicators = m_editor.IndicatorMarginVisible ? m_editor.IndicatorMarginWidth : 0;
+				return new Rectangle(bounds.X + indicators, bounds.Y, bounds.Width - indicators, bounds.Height);
+			}
+		}
 
 		public Graphics CreateGraphics()
 		{
@@ -218,27 +205,30 @@ namespace ActiproSoftware.SyntaxEditor
 		/// <summary>The text position nearest to a point of the editor.</summary>
 		public Position PositionFromLocation(Point location, LocationToOffsetAlgorithm algorithm)
 		{
-			Document document = m_editor.Document;
-			int line = Math.Max(0, Math.Min(m_editor.FirstLine + location.Y / m_editor.LineHeight, document.Lines.Count - 1));
+			List<int> starts = m_editor.DisplayStarts();
+			int line = Math.Max(0, Math.Min(m_editor.FirstLine + location.Y / m_editor.LineHeight, starts.Count - 1));
 			int column = Math.Max(0, (int)Math.Round((location.X - m_editor.TextLeft) / m_editor.CharWidth));
-			return document.OffsetToPosition(document.PositionToOffset(new Position(line, column)));
+			return m_editor.Document.OffsetToPosition(m_editor.OffsetAt(starts, line, column));
 		}
 
 		/// <summary>The rectangle of the character at offset, in the editor's coordinates.</summary>
 		public Rectangle GetCharacterBounds(int offset)
 		{
 			Document document = m_editor.Document;
-			Position position = document.OffsetToPosition(offset);
+			offset = Math.Max(0, Math.Min(offset, document.Length));
+			List<int> starts = m_editor.DisplayStarts();
+			int line = SyntaxEditor.DisplayLineOf(starts, offset);
+			int column = m_editor.Column(starts[line], offset);
 			int next = offset < document.Length && document.Text[offset] != '\n'
-				? document.NextColumn(position.Character, document.Text[offset]) : position.Character + 1;
+				? document.NextColumn(column, document.Text[offset]) : column + 1;
 			float charWidth = m_editor.CharWidth;
-			return new Rectangle(m_editor.TextLeft + (int)(position.Character * charWidth), (position.Line - m_editor.FirstLine) * m_editor.LineHeight,
-				(int)((next - position.Character) * charWidth), m_editor.LineHeight);
+			return new Rectangle(m_editor.TextLeft + (int)(column * charWidth), (line - m_editor.FirstLine) * m_editor.LineHeight,
+				(int)((next - column) * charWidth), m_editor.LineHeight);
 		}
 
 		public void ScrollToCaret()
 		{
-			m_editor.ScrollToLine(m_editor.Caret.Position.Line);
+			m_editor.ScrollToLine(SyntaxEditor.DisplayLineOf(m_editor.DisplayStarts(), m_editor.Caret.Offset));
 		}
 	}
 

@@ -53,7 +53,7 @@ namespace ActiproSoftware.SyntaxEditor
 		}
 	}
 
-	public class OutliningManager
+	public partial class OutliningManager
 	{
 		Document m_document;
 		OutliningNode m_root;
@@ -65,16 +65,16 @@ namespace ActiproSoftware.SyntaxEditor
 			Mode = OutliningMode.None;
 		}
 
-		public OutliningMode Mode { get; set; }
 		public OutliningNode RootNode { get { return m_root; } }
 
 		/// <summary>
 		/// Builds the nodes anew from the parser's token actions: an End closes the innermost open
 		/// node of its key (nodes opened inside it and left open are dropped), nodes still open at
-		/// the end are dropped. Each node then gets its collapsed text.
+		/// the end are dropped. Each node then gets its collapsed text; those collapsed before stay so.
 		/// </summary>
 		internal void Build(SemanticDefaultParser parser)
 		{
+			HashSet<string> collapsed = TakeCollapsed();
 			m_root = new OutliningNode(m_document, null, null, 0);
 			if (Mode != OutliningMode.Automatic || parser == null || parser.AutomaticOutliningSupportType != AutomaticOutliningSupportType.TokenBased)
 				return;
@@ -90,6 +90,7 @@ namespace ActiproSoftware.SyntaxEditor
 				{
 					OutliningNode parent = open.Count > 0 ? open[open.Count - 1] : m_root;
 					OutliningNode node = new OutliningNode(m_document, parent, key, tokens[i].StartOffset);
+					node.m_expanded = !collapsed.Contains(Mark(key, node.StartOffset));
 					parent.m_children.Add(node);
 					open.Add(node);
 				}
@@ -111,14 +112,14 @@ namespace ActiproSoftware.SyntaxEditor
 		}
 	}
 
-	public class OutliningNode
+	public partial class OutliningNode
 	{
 		Document m_document;
 		OutliningNode m_parent;
 		internal List<OutliningNode> m_children = new List<OutliningNode>();
 		internal int m_endOffset = -1;
 		int m_startOffset;
-		bool m_expanded = true;
+		internal bool m_expanded = true;
 
 		internal OutliningNode(Document document, OutliningNode parent, string key, int startOffset)
 		{
@@ -145,7 +146,7 @@ namespace ActiproSoftware.SyntaxEditor
 		public void ToggleExpansion()
 		{
 			if (m_parent != null)
-				m_expanded = !m_expanded;
+				SetExpanded(!m_expanded);
 		}
 
 		public void CollapseDescendants()
@@ -159,7 +160,7 @@ namespace ActiproSoftware.SyntaxEditor
 			foreach (OutliningNode child in m_children)
 			{
 				if (key == null || child.Key == key)
-					child.m_expanded = false;
+					child.SetExpanded(false);
 				child.CollapseDescendants(key);
 			}
 		}
@@ -168,7 +169,7 @@ namespace ActiproSoftware.SyntaxEditor
 		{
 			foreach (OutliningNode child in m_children)
 			{
-				child.m_expanded = true;
+				child.SetExpanded(true);
 				child.ExpandDescendants();
 			}
 		}

@@ -33,7 +33,7 @@ namespace ActiproSoftware.SyntaxEditor
 	}
 
 #pragma warning disable 67 // the popups, margins and mouse events come with later work
-	public class SyntaxEditor : Control
+	public partial class SyntaxEditor : Control
 	{
 		Document m_document;
 		EditorView m_view;
@@ -113,13 +113,6 @@ namespace ActiproSoftware.SyntaxEditor
 		}
 
 		// The margins: indicator, line numbers, user, selection; the text follows them.
-		public bool IndicatorMarginVisible { get; set; }
-		public int IndicatorMarginWidth { get; set; }
-		public bool UserMarginVisible { get; set; }
-		public int UserMarginWidth { get; set; }
-		public Font UserMarginFont { get; set; }
-		public int SelectionMarginWidth { get; set; }
-
 		public bool LineNumberMarginVisible
 		{
 			get { return m_lineNumberMarginVisible; }
@@ -205,11 +198,13 @@ namespace ActiproSoftware.SyntaxEditor
 					m_document.TextChanged -= Document_TextChanged;
 					m_document.LanguageLoading -= Document_LanguageLoading;
 					m_document.LanguageLoaded -= Document_LanguageLoaded;
+					WatchMargins(false);
 				}
 				m_document = value;
 				m_document.TextChanged += Document_TextChanged;
 				m_document.LanguageLoading += Document_LanguageLoading;
 				m_document.LanguageLoaded += Document_LanguageLoaded;
+				WatchMargins(true);
 				m_view.Selection.Select(0, 0);
 				m_firstLine = 0;
 				UpdateScrollBar();
@@ -256,7 +251,7 @@ namespace ActiproSoftware.SyntaxEditor
 		{
 			if (m_document == null)
 				return;
-			int lines = m_document.Lines.Count;
+			int lines = DisplayStarts().Count;
 			bool forced = m_scrollBarType == ScrollBarType.ForcedVertical || m_scrollBarType == ScrollBarType.ForcedBoth;
 			bool allowed = forced || m_scrollBarType == ScrollBarType.Vertical || m_scrollBarType == ScrollBarType.Both;
 			m_vScroll.Visible = allowed && (forced || lines > VisibleLines);
@@ -316,13 +311,16 @@ namespace ActiproSoftware.SyntaxEditor
 			int numbersLeft = IndicatorMarginVisible ? IndicatorMarginWidth : 0;
 			if (LineNumberMarginVisible)
 				g.FillRectangle(SystemBrushes.Control, numbersLeft, 0, LineNumberMarginWidth, ClientSize.Height);
+			PaintMargins(g);
 			string text = m_document.Text;
-			TokenCollection tokens = m_document.Tokens;
+			List<int> starts = DisplayStarts();
 			using (SolidBrush selectionBrush = new SolidBrush(Color.FromArgb(173, 214, 255)))
 			{
-				for (int line = m_firstLine, y = 0; line < m_document.Lines.Count && y < ClientSize.Height; line++, y += lineHeight)
+				// Each display line shows its first document line, and the lines a collapsed node joins to it.
+				for (int display = m_firstLine, y = 0; display < starts.Count && y < ClientSize.Height; display++, y += lineHeight)
 				{
-					int start = m_document.LineStart(line), end = m_document.LineEnd(line);
+					int start = starts[display], end = DisplayEnd(starts, display), line = m_document.LineIndexOf(start);
+					PaintMargins(g, display, line, start, end, y);
 					if (LineNumberMarginVisible)
 						TextRenderer.DrawText(g, (line + 1).ToString(), Font, new Rectangle(numbersLeft, y, LineNumberMarginWidth - 4, lineHeight),
 							SystemColors.GrayText, TextFormatFlags.Right | TextFormatFlags.NoPadding);
@@ -332,15 +330,7 @@ namespace ActiproSoftware.SyntaxEditor
 						float x1 = selectionMax > end ? ClientSize.Width : left + Column(start, selectionMax) * charWidth;
 						g.FillRectangle(selectionBrush, x0, y, x1 - x0, lineHeight);
 					}
-					// Each token part on the line is drawn in the token's custom style, else its own.
-					int offset = start;
-					for (int index = tokens.IndexOf(start); offset < end; index++)
-					{
-						int partEnd = index < tokens.Count ? Math.Min(end, tokens[index].StartOffset + tokens[index].Length) : end;
-						HighlightingStyle style = index < tokens.Count ? tokens[index].CustomHighlightingStyle ?? tokens[index].HighlightingStyle : null;
-						DrawPart(g, text, start, offset, partEnd, style, left, y, lineHeight);
-						offset = partEnd;
-					}
+					DrawDisplayLine(g, text, start, end, left, y, lineHeight);
 				}
 			}
 			if (Focused)
@@ -349,6 +339,19 @@ namespace ActiproSoftware.SyntaxEditor
 				g.DrawLine(Pens.Black, caret.Left, caret.Top, caret.Left, caret.Bottom - 1);
 			}
 			base.OnPaint(e);
+		}
+
+		// Each token part from offset to end is drawn in the token's custom style, else its own.
+		void DrawTokens(Graphics g, string text, int lineStart, int offset, int end, int left, int y, int lineHeight)
+		{
+			TokenCollection tokens = m_document.Tokens;
+			for (int index = tokens.IndexOf(offset); offset < end; index++)
+			{
+				int partEnd = index < tokens.Count ? Math.Min(end, tokens[index].StartOffset + tokens[index].Length) : end;
+				HighlightingStyle style = index < tokens.Count ? tokens[index].CustomHighlightingStyle ?? tokens[index].HighlightingStyle : null;
+				DrawPart(g, text, lineStart, offset, partEnd, style, left, y, lineHeight);
+				offset = partEnd;
+			}
 		}
 
 		void DrawPart(Graphics g, string text, int lineStart, int start, int end, HighlightingStyle style, int left, int y, int lineHeight)
@@ -385,11 +388,6 @@ namespace ActiproSoftware.SyntaxEditor
 				column = next;
 			}
 			return expanded.ToString();
-		}
-
-		internal int Column(int lineStart, int offset)
-		{
-			return m_document.OffsetToPosition(offset).Character;
 		}
 
 		protected override bool IsInputKey(Keys keyData)
@@ -480,9 +478,9 @@ namespace ActiproSoftware.SyntaxEditor
 				case Keys.Delete:
 					return new KeyCommand(context => context.View.DeleteForward());
 				case Keys.Left:
-					return Move(shift, () => m_caret.Offset - 1);
+					return Move(shift, () => OutsideFolds(m_caret.Offset - 1, false));
 				case Keys.Right:
-					return Move(shift, () => m_caret.Offset + 1);
+					return Move(shift, () => OutsideFolds(m_caret.Offset + 1, true));
 				case Keys.Up:
 					return Move(shift, () => LineMove(-1));
 				case Keys.Down:
@@ -492,9 +490,9 @@ namespace ActiproSoftware.SyntaxEditor
 				case Keys.PageDown:
 					return Move(shift, () => LineMove(VisibleLines));
 				case Keys.Home:
-					return Move(shift, () => control ? 0 : m_document.LineStart(m_caret.Position.Line));
+					return Move(shift, () => control ? 0 : DisplayStartOf(m_caret.Offset));
 				case Keys.End:
-					return Move(shift, () => control ? m_document.Length : m_document.LineEnd(m_caret.Position.Line));
+					return Move(shift, () => control ? m_document.Length : DisplayEndOf(m_caret.Offset));
 				case Keys.A:
 					return control ? new KeyCommand(context => context.View.Selection.SelectAll()) : null;
 				case Keys.C:
@@ -518,18 +516,11 @@ namespace ActiproSoftware.SyntaxEditor
 			});
 		}
 
-		int LineMove(int lines)
-		{
-			Position position = m_caret.Position;
-			int line = Math.Max(0, Math.Min(position.Line + lines, m_document.Lines.Count - 1));
-			return m_document.PositionToOffset(new Position(line, position.Character));
-		}
-
 		protected override void OnMouseDown(MouseEventArgs e)
 		{
 			base.OnMouseDown(e);
 			Focus();
-			if (e.Button != MouseButtons.Left)
+			if (MarginMouseDown(e) || e.Button != MouseButtons.Left)
 				return;
 			int offset = m_document.PositionToOffset(m_view.PositionFromLocation(e.Location, LocationToOffsetAlgorithm.Default));
 			m_view.Selection.Select((ModifierKeys & Keys.Shift) != 0 ? m_view.Selection.StartOffset : offset, offset);
@@ -539,6 +530,7 @@ namespace ActiproSoftware.SyntaxEditor
 		protected override void OnMouseMove(MouseEventArgs e)
 		{
 			base.OnMouseMove(e);
+			MarginMouseMove(e);
 			if (m_dragging)
 			{
 				int offset = m_document.PositionToOffset(m_view.PositionFromLocation(e.Location, LocationToOffsetAlgorithm.Default));
