@@ -52,7 +52,7 @@ namespace Host
                     foreach (string line in script)
                     {
                         if (line.Trim().Length > 0 && !line.StartsWith("#"))
-                            Console.WriteLine(Call(editor, line));
+                            Console.WriteLine(Call(editor, manager, line));
                     }
                     form.Close();
                 };
@@ -63,24 +63,32 @@ namespace Host
             return 0;
         }
 
-        // A line is a method or property of ISynEditControl and its arguments, strings in quotes;
-        // a property without an argument is read, with one it is set. Out arguments are printed.
-        static string Call(ISynEditControl editor, string line)
+        // A line is a method or property of ISynEditControl, else of the manager, and its arguments,
+        // strings in quotes; a property without an argument is read, with one it is set. Out
+        // arguments are printed.
+        static string Call(ISynEditControl editor, SynEditControlManager manager, string line)
         {
             List<string> words = new List<string>();
             foreach (Match match in Regex.Matches(line, "\"((?:[^\"\\\\]|\\\\.)*)\"|\\S+"))
                 words.Add(match.Groups[1].Success ? Regex.Unescape(match.Groups[1].Value) : match.Value);
+            Type called = typeof(ISynEditControl);
+            object target = editor;
+            if (called.GetProperty(words[0]) == null && called.GetMethod(words[0]) == null)
+            {
+                called = typeof(SynEditControlManager);
+                target = manager;
+            }
             try
             {
-                PropertyInfo property = typeof(ISynEditControl).GetProperty(words[0]);
+                PropertyInfo property = called.GetProperty(words[0]);
                 if (property != null)
                 {
                     if (words.Count == 1)
-                        return words[0] + " = " + Show(property.GetValue(editor, null));
-                    property.SetValue(editor, Parse(words[1], property.PropertyType), null);
+                        return words[0] + " = " + Show(property.GetValue(target, null));
+                    property.SetValue(target, Parse(words[1], property.PropertyType), null);
                     return words[0] + " := " + words[1];
                 }
-                MethodInfo method = typeof(ISynEditControl).GetMethod(words[0]);
+                MethodInfo method = called.GetMethod(words[0]);
                 if (method == null)
                     return words[0] + ": no such call";
                 ParameterInfo[] parameters = method.GetParameters();
@@ -91,7 +99,7 @@ namespace Host
                     if (!parameters[i].IsOut)
                         values[i] = Parse(words[word++], type.IsByRef ? type.GetElementType() : type);
                 }
-                object result = method.Invoke(editor, values);
+                object result = method.Invoke(target, values);
                 string text = words[0] + (method.ReturnType != typeof(void) ? " -> " + Show(result) : "");
                 for (int i = 0; i < parameters.Length; i++)
                 {
@@ -229,16 +237,18 @@ namespace Host
                 return false;
             }
 
+            // A made-up profile: hits and seconds of each line.
             public bool getProfilerMarginTooltipText(int nLineNr, out string userMarginTooltipText)
             {
-                userMarginTooltipText = "";
-                return false;
+                Console.WriteLine("getProfilerMarginTooltipText " + nLineNr);
+                userMarginTooltipText = "line " + (nLineNr + 1) + ": " + (nLineNr * 7 % 23) + " hits";
+                return true;
             }
 
             public bool getProfilerMarginData(int nLineNr, out string userMarginTooltipText)
             {
-                userMarginTooltipText = "";
-                return false;
+                userMarginTooltipText = (nLineNr * 7 % 23) + "|" + (nLineNr % 5) + ".0";
+                return true;
             }
 
             public bool OnKeyDown(bool bAlt, bool bCtrl, bool bShift, int nKeyPressed)
