@@ -2,6 +2,7 @@
 // work: the language's triggers, the keys of the open popups, the hover tip and the mouse events
 // on tokens, and the context-menu request by a right click or the menu key.
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
@@ -59,12 +60,13 @@ namespace ActiproSoftware.SyntaxEditor
 		/// <summary>The token under a point of the text, or null.</summary>
 		Token TokenAt(Point location)
 		{
+			List<int> starts = DisplayStarts();
 			int line = m_firstLine + location.Y / LineHeight;
-			if (location.X < TextLeft || location.Y < 0 || line >= m_document.Lines.Count)
+			if (location.X < TextLeft || location.Y < 0 || line >= starts.Count)
 				return null;
-			int offset = m_document.PositionToOffset(new Position(line, (int)((location.X - TextLeft) / CharWidth)));
+			int offset = OffsetAt(starts, line, (int)((location.X - TextLeft) / CharWidth));
 			int index = m_document.Tokens.IndexOf(offset);
-			return offset < m_document.LineEnd(line) && index < m_document.Tokens.Count ? m_document.Tokens[index] : null;
+			return offset < DisplayEnd(starts, line) && index < m_document.Tokens.Count ? m_document.Tokens[index] : null;
 		}
 
 		/// <summary>
