@@ -14,16 +14,10 @@ namespace AimmsNetContainer
         // Receives a line for each write, procedure run and notification made by the control.
         public event Action<string> Report;
 
-        public HostContainer()
-        {
-            BackgroundColor = Color.White.ToArgb();
-        }
-
-        public int BackgroundColor { get; set; }
+        // An opaque ARGB colour, as the controls take it.
+        public int BackgroundColor { get { return Color.White.ToArgb(); } }
 
         public IList<int> MainCategories { get { return m_MainCategories; } }
-
-        public IList<HostProperty> Properties { get { return m_Properties; } }
 
         // The property declared under this name (surrounding blanks ignored), or null.
         public HostProperty this[string name]
