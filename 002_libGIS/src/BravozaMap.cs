@@ -290,6 +290,8 @@ namespace libGIS
         {
             if (NumberOfLayers == 0)
                 return false;
+            foreach (BravozaLayer layer in m_Layers)
+                layer.Source.RemoveLayer(layer);
             m_Layers.Clear();
             m_Map.Clear();
             this.RebuildAll = true;
@@ -489,8 +491,9 @@ namespace libGIS
                 return false;
             if (m_Layers[layerindex].Source == m_Sources[sourceindex])
                 return false;
-            // Only the layer's Source reference changes. Neither source's layer list is updated.
+            m_Layers[layerindex].Source.RemoveLayer(m_Layers[layerindex]);
             m_Layers[layerindex].Source = m_Sources[sourceindex];
+            m_Sources[sourceindex].AddLayer(m_Layers[layerindex]);
             RebuildAll = true;
             return true;
         }

@@ -49,6 +49,10 @@ namespace libGIS
         {
             m_Layers.Add(layer);
         }
+        public void RemoveLayer(BravozaLayer layer)
+        {
+            m_Layers.Remove(layer);
+        }
         /// <summary>
         /// True when at least one of its layers is visible. With no layers it returns false.
         /// </summary>

@@ -31,10 +31,14 @@ namespace Tests.LibGIS
             Bitmap points = Print(map);
             Assert.True(!Shows(points, 125, 75, Red) && Shows(points, 150, 150, Red));
 
-            map.SetVisibility("squares", true);
             map.SetLayerSource("points", "shapes");
             Bitmap squares = Print(map);
             Assert.True(Shows(squares, 125, 75, Red) && !Shows(squares, 150, 150, Red));
+
+            map.RemoveAllGISLayers();
+            map.AddGISLayer("shapes", "hidden");
+            map.SetVisibility("hidden", false);
+            Assert.False(Shows(Print(map), 125, 75, Red));
 
             map.RemoveAllGISSources();
             Assert.False(map.ExistsGISSource("shapes"));
