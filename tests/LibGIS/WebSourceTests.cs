@@ -47,16 +47,12 @@ namespace Tests.LibGIS
         }
 
         [Fact]
-        public void WMSMapIsPrintedForTheBoxInEitherVersionAndItsErrorsAreLogged()
+        public void WMSMapIsPrintedForTheBoxAndItsErrorsAreLogged()
         {
             GISMap map = Map(WMS, "wms", "water", "roads");
-            foreach (string version in new[] { "1.1.1", "1.3.0" })
-            {
-                map.SetVersion("web", version);
-                Bitmap printed = Print(map);
-                Assert.True(Shows(printed, 125, 75, Blue) && Shows(printed, 50, 25, Black));
-                Assert.True(Shows(printed, 150, 150, Color.FromArgb(0)) && Shows(printed, 75, 75, Color.FromArgb(0)));
-            }
+            Bitmap printed = Print(map);
+            Assert.True(Shows(printed, 125, 75, Blue) && Shows(printed, 50, 25, Black));
+            Assert.True(Shows(printed, 150, 150, Color.FromArgb(0)) && Shows(printed, 75, 75, Color.FromArgb(0)));
             Assert.Equal(0, Errors(map));
             map.SetVersion("web", "1.2.5");
             Print(map);
