@@ -58,11 +58,6 @@ namespace GisServer
             new Thread(Listen) { IsBackground = true }.Start();
         }
 
-        public void Stop()
-        {
-            m_Listener.Close();
-        }
-
         private void Listen()
         {
             while (m_Listener.IsListening)
