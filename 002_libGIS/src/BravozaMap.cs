@@ -280,6 +280,7 @@ namespace libGIS
             if (NumberOfSources == 0)
                 return false;
             m_Sources.Clear();
+            m_Layers.Clear();
             // The CarbonTools map is cleared as well, so it does not keep content for sources that
             // are gone.
             m_Map.Clear();

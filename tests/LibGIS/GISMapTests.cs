@@ -41,7 +41,7 @@ namespace Tests.LibGIS
             Assert.False(Shows(Print(map), 125, 75, Red));
 
             map.RemoveAllGISSources();
-            Assert.False(map.ExistsGISSource("shapes"));
+            Assert.False(map.ExistsGISSource("shapes") || map.ExistsGISLayer("hidden"));
             Assert.Null(Print(map));
             Assert.Equal(0, Errors(map));
         }
