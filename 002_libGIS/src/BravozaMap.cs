@@ -280,6 +280,7 @@ namespace libGIS
             if (NumberOfSources == 0)
                 return false;
             m_Sources.Clear();
+            m_Layers.Clear();
             // The CarbonTools map is cleared as well, so it does not keep content for sources that
             // are gone.
             m_Map.Clear();
@@ -290,6 +291,8 @@ namespace libGIS
         {
             if (NumberOfLayers == 0)
                 return false;
+            foreach (BravozaLayer layer in m_Layers)
+                layer.Source.RemoveLayer(layer);
             m_Layers.Clear();
             m_Map.Clear();
             this.RebuildAll = true;
@@ -489,8 +492,9 @@ namespace libGIS
                 return false;
             if (m_Layers[layerindex].Source == m_Sources[sourceindex])
                 return false;
-            // Only the layer's Source reference changes. Neither source's layer list is updated.
+            m_Layers[layerindex].Source.RemoveLayer(m_Layers[layerindex]);
             m_Layers[layerindex].Source = m_Sources[sourceindex];
+            m_Sources[sourceindex].AddLayer(m_Layers[layerindex]);
             RebuildAll = true;
             return true;
         }
