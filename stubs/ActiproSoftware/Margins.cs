@@ -76,6 +76,7 @@ namespace ActiproSoftware.SyntaxEditor
 
 		void Margins_Changed(object sender, EventArgs e)
 		{
+			m_displayStarts = null;
 			UpdateScrollBar();
 			Invalidate();
 		}

@@ -124,48 +124,64 @@ namespace ActiproSoftware.SyntaxEditor
 
 	public partial class SyntaxEditor
 	{
+		// The layout of the display lines, made when first asked for after a change of the text or
+		// of the outlining (null until then).
+		List<int> m_displayStarts;
+		List<OutliningNode> m_visibleNodes, m_folds;
+
+		/// <summary>
+		/// Lays the display lines out once for each change: the nodes no collapsed node hides, the
+		/// outermost collapsed ones among them (both by start), and the start offsets of the display
+		/// lines, which leave out what the collapsed nodes hide.
+		/// </summary>
+		void Layout()
+		{
+			if (m_displayStarts != null)
+				return;
+			m_visibleNodes = new List<OutliningNode>();
+			AddVisibleNodes(m_document.Outlining.RootNode, m_visibleNodes);
+			m_folds = m_visibleNodes.FindAll(node => !node.Expanded);
+			m_displayStarts = new List<int>();
+			int fold = 0;
+			for (int line = 0; line < m_document.LineCount; line++)
+			{
+				m_displayStarts.Add(m_document.LineStart(line));
+				int end = m_document.LineEnd(line);
+				for (; fold < m_folds.Count && m_folds[fold].StartOffset <= end; fold++)
+					end = Math.Max(end, m_document.LineEnd(m_document.LineIndexOf(m_folds[fold].EndOffset)));
+				line = m_document.LineIndexOf(end);
+			}
+		}
+
+		static void AddVisibleNodes(OutliningNode node, List<OutliningNode> nodes)
+		{
+			for (int i = 0; i < node.Count; i++)
+			{
+				nodes.Add(node[i]);
+				if (node[i].Expanded)
+					AddVisibleNodes(node[i], nodes);
+			}
+		}
+
 		/// <summary>The outermost collapsed nodes, by start: what the display lines leave out.</summary>
 		internal List<OutliningNode> Folds()
 		{
-			List<OutliningNode> folds = new List<OutliningNode>();
-			AddNodes(m_document.Outlining.RootNode, folds, false);
-			return folds;
+			Layout();
+			return m_folds;
 		}
 
 		/// <summary>The nodes no collapsed node hides, by start.</summary>
 		List<OutliningNode> VisibleNodes()
 		{
-			List<OutliningNode> nodes = new List<OutliningNode>();
-			AddNodes(m_document.Outlining.RootNode, nodes, true);
-			return nodes;
-		}
-
-		static void AddNodes(OutliningNode node, List<OutliningNode> nodes, bool expanded)
-		{
-			for (int i = 0; i < node.Count; i++)
-			{
-				if (expanded || !node[i].Expanded)
-					nodes.Add(node[i]);
-				if (node[i].Expanded)
-					AddNodes(node[i], nodes, expanded);
-			}
+			Layout();
+			return m_visibleNodes;
 		}
 
 		/// <summary>The start offsets of the display lines.</summary>
 		internal List<int> DisplayStarts()
 		{
-			List<OutliningNode> folds = Folds();
-			List<int> starts = new List<int>();
-			int fold = 0;
-			for (int line = 0; line < m_document.LineCount; line++)
-			{
-				starts.Add(m_document.LineStart(line));
-				int end = m_document.LineEnd(line);
-				for (; fold < folds.Count && folds[fold].StartOffset <= end; fold++)
-					end = Math.Max(end, m_document.LineEnd(m_document.LineIndexOf(folds[fold].EndOffset)));
-				line = m_document.LineIndexOf(end);
-			}
-			return starts;
+			Layout();
+			return m_displayStarts;
 		}
 
 		internal static int DisplayLineOf(List<int> starts, int offset)

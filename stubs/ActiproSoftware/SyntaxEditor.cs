@@ -202,6 +202,7 @@ namespace ActiproSoftware.SyntaxEditor
 					WatchMargins(false);
 				}
 				m_document = value;
+				m_displayStarts = null;
 				m_document.TextChanged += Document_TextChanged;
 				m_document.LanguageLoading += Document_LanguageLoading;
 				m_document.LanguageLoaded += Document_LanguageLoaded;
@@ -229,6 +230,7 @@ namespace ActiproSoftware.SyntaxEditor
 		// inside what was removed go to the end of what was inserted.
 		void Document_TextChanged(object sender, DocumentModificationEventArgs e)
 		{
+			m_displayStarts = null;
 			Selection selection = m_view.Selection;
 			selection.Select(Follow(selection.StartOffset, e), Follow(selection.EndOffset, e));
 			UpdateScrollBar();
