@@ -1,7 +1,7 @@
 // Stands in for the margins of the SyntaxEditor library's editor control, left of the text: the
 // indicator margin draws the glyphs of each line's indicators, the user margin is painted by its
-// owner line by line and gives tooltips on hover, the selection margin shows a box for each
-// outlining node that collapses or expands it. A right click in a margin asks for its context menu.
+// owner line by line and gives the owner's tooltips on hover, the selection margin shows a box for
+// each outlining node that collapses or expands it.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -14,8 +14,6 @@ namespace ActiproSoftware.SyntaxEditor
 	{
 		bool m_indicatorMarginVisible, m_userMarginVisible;
 		int m_indicatorMarginWidth, m_userMarginWidth, m_selectionMarginWidth;
-		int m_hoverLine = -1;
-		ToolTip m_marginTip;
 
 		public bool IndicatorMarginVisible
 		{
@@ -140,45 +138,36 @@ namespace ActiproSoftware.SyntaxEditor
 			return VisibleNodes().Find(node => node.StartOffset >= start && node.StartOffset <= end);
 		}
 
-		/// <summary>
-		/// A right click in a margin asks for the context menu; a click on a box of the selection
-		/// margin collapses or expands its node. Returns whether the click was taken.
-		/// </summary>
+		/// <summary>A click on a box of the selection margin collapses or expands its node. Returns whether the click was taken.</summary>
 		bool MarginMouseDown(MouseEventArgs e)
 		{
-			if (e.X >= TextLeft - 2)
+			int displayLine = DisplayLineAt(e.Location);
+			if (e.Button != MouseButtons.Left || e.X < SelectionMarginLeft || e.X >= SelectionMarginLeft + SelectionMarginWidth || displayLine < 0)
 				return false;
 			List<int> starts = DisplayStarts();
-			int displayLine = m_firstLine + e.Y / LineHeight;
-			if (e.Button != MouseButtons.Left || e.X < SelectionMarginLeft || displayLine >= starts.Count)
-				return false;
 			OutliningNode node = NodeOn(starts[displayLine], DisplayEnd(starts, displayLine));
 			if (node != null)
 				node.ToggleExpansion();
 			return node != null;
 		}
 
-		/// <summary>Over a line of the user margin, its owner may give the line's tooltip.</summary>
-		void MarginMouseMove(MouseEventArgs e)
+		/// <summary>The display line of the user margin under a point, or -1.</summary>
+		int UserMarginLineAt(Point location)
 		{
-			int displayLine = m_firstLine + e.Y / LineHeight;
-			bool over = UserMarginVisible && e.X >= UserMarginLeft && e.X < UserMarginLeft + UserMarginWidth && displayLine < DisplayStarts().Count;
-			if (!over)
-				displayLine = -1;
-			if (displayLine == m_hoverLine)
-				return;
-			m_hoverLine = displayLine;
-			if (m_marginTip == null)
-				m_marginTip = new ToolTip();
-			m_marginTip.Hide(this);
-			if (!over || UserMarginMouseHover == null)
-				return;
+			bool over = UserMarginVisible && location.X >= UserMarginLeft && location.X < UserMarginLeft + UserMarginWidth;
+			return over ? DisplayLineAt(location) : -1;
+		}
+
+		/// <summary>The tooltip the owner of the user margin gives one of its lines, or null.</summary>
+		string UserMarginHoverText(int displayLine)
+		{
+			if (UserMarginMouseHover == null)
+				return null;
 			UserMarginMouseEventArgs args = new UserMarginMouseEventArgs();
 			args.View = m_view;
 			args.DisplayLineIndex = displayLine;
 			UserMarginMouseHover(this, args);
-			if (args.Cancel && !string.IsNullOrEmpty(args.ToolTipText))
-				m_marginTip.Show(args.ToolTipText, this, e.X + 12, e.Y + 16);
+			return args.Cancel ? args.ToolTipText : null;
 		}
 	}
 }

@@ -1,6 +1,7 @@
 // Stands in for the SyntaxEditor library's editor control, the part that serves the IntelliPrompt
-// work: the language's triggers, the keys of the open popups, the hover tip and the mouse events
-// on tokens, and the context-menu request by a right click or the menu key.
+// work: the language's triggers, the keys of the open popups, the mouse events on tokens, the hover
+// tips of the tokens and of the user margin's lines, and the context-menu request by a right click
+// (in the text or a margin) or the menu key.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -13,6 +14,7 @@ namespace ActiproSoftware.SyntaxEditor
 	{
 		Timer m_hoverTimer;
 		Token m_hoverToken;
+		int m_hoverMarginLine = -1;
 		Point m_hoverPoint;
 		TipPopup m_hoverTip = new TipPopup();
 
@@ -57,13 +59,20 @@ namespace ActiproSoftware.SyntaxEditor
 				ContextMenuRequested(this, new ContextMenuRequestEventArgs(location));
 		}
 
+		/// <summary>The display line under a point, or -1 below the last one.</summary>
+		int DisplayLineAt(Point location)
+		{
+			int line = m_firstLine + location.Y / LineHeight;
+			return location.Y >= 0 && line < DisplayStarts().Count ? line : -1;
+		}
+
 		/// <summary>The token under a point of the text, or null.</summary>
 		Token TokenAt(Point location)
 		{
-			List<int> starts = DisplayStarts();
-			int line = m_firstLine + location.Y / LineHeight;
-			if (location.X < TextLeft || location.Y < 0 || line >= starts.Count)
+			int line = DisplayLineAt(location);
+			if (location.X < TextLeft || line < 0)
 				return null;
+			List<int> starts = DisplayStarts();
 			int offset = OffsetAt(starts, line, (int)((location.X - TextLeft) / CharWidth));
 			int index = m_document.Tokens.IndexOf(offset);
 			return offset < DisplayEnd(starts, line) && index < m_document.Tokens.Count ? m_document.Tokens[index] : null;
@@ -91,14 +100,19 @@ namespace ActiproSoftware.SyntaxEditor
 			return args.Cancel;
 		}
 
-		/// <summary>The mouse resting on a token for the hover time raises TokenMouseHover.</summary>
+		/// <summary>
+		/// The mouse resting for the hover time on a token raises TokenMouseHover, on a line of the
+		/// user margin UserMarginMouseHover.
+		/// </summary>
 		void TrackHover(Point location)
 		{
 			Token token = TokenAt(location);
-			if (token == m_hoverToken)
+			int marginLine = UserMarginLineAt(location);
+			if (token == m_hoverToken && marginLine == m_hoverMarginLine)
 				return;
 			HideHoverTip();
 			m_hoverToken = token;
+			m_hoverMarginLine = marginLine;
 			m_hoverPoint = location;
 			if (m_hoverTimer == null)
 			{
@@ -106,8 +120,7 @@ namespace ActiproSoftware.SyntaxEditor
 				m_hoverTimer.Interval = SystemInformation.MouseHoverTime;
 				m_hoverTimer.Tick += HoverTimer_Tick;
 			}
-			m_hoverTimer.Stop();
-			if (token != null && !m_dragging)
+			if ((token != null || marginLine >= 0) && !m_dragging)
 				m_hoverTimer.Start();
 		}
 
@@ -115,15 +128,21 @@ namespace ActiproSoftware.SyntaxEditor
 		void HoverTimer_Tick(object sender, EventArgs e)
 		{
 			m_hoverTimer.Stop();
-			if (TokenMouseHover == null || m_hoverToken == null)
-				return;
-			TokenMouseEventArgs args = new TokenMouseEventArgs(m_hoverToken, MouseButtons.None, false);
-			TokenMouseHover(this, args);
-			if (args.Cancel && !string.IsNullOrEmpty(args.ToolTipText))
+			string text = m_hoverToken != null ? TokenHoverText(m_hoverToken) : UserMarginHoverText(m_hoverMarginLine);
+			if (!string.IsNullOrEmpty(text))
 			{
-				m_hoverTip.Markup = args.ToolTipText;
+				m_hoverTip.Markup = text;
 				m_hoverTip.ShowAt(this, new Point(m_hoverPoint.X, m_hoverPoint.Y + LineHeight), LineHeight * 2);
 			}
+		}
+
+		string TokenHoverText(Token token)
+		{
+			if (TokenMouseHover == null)
+				return null;
+			TokenMouseEventArgs args = new TokenMouseEventArgs(token, MouseButtons.None, false);
+			TokenMouseHover(this, args);
+			return args.Cancel ? args.ToolTipText : null;
 		}
 
 		void HideHoverTip()
@@ -137,6 +156,7 @@ namespace ActiproSoftware.SyntaxEditor
 		{
 			base.OnMouseLeave(e);
 			m_hoverToken = null;
+			m_hoverMarginLine = -1;
 			HideHoverTip();
 		}
 

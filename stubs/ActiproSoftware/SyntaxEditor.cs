@@ -536,7 +536,6 @@ namespace ActiproSoftware.SyntaxEditor
 		{
 			base.OnMouseMove(e);
 			TrackHover(e.Location);
-			MarginMouseMove(e);
 			if (m_dragging)
 			{
 				int offset = m_document.PositionToOffset(m_view.PositionFromLocation(e.Location, LocationToOffsetAlgorithm.Default));

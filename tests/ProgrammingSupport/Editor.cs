@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -133,14 +134,28 @@ namespace Tests.ProgrammingSupport
             return (token.CustomHighlightingStyle ?? token.HighlightingStyle).Key;
         }
 
+        /// <summary>Calls one of the inner editor's event methods (OnKeyDown, OnMouseDown, OnPaint, ...) as its window does.</summary>
+        public static void Raise(SynEditControl control, string method, EventArgs e)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Inner(control), new object[] { e });
+        }
+
         /// <summary>Presses a key as the keyboard does: KeyDown, then KeyPress for a character.</summary>
         public static void Press(SynEditControl control, Keys keys, char character = '\0')
         {
-            SyntaxEditor editor = Inner(control);
             KeyEventArgs down = new KeyEventArgs(keys);
-            typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { down });
+            Raise(control, "OnKeyDown", down);
             if (character != '\0' && !down.SuppressKeyPress)
-                typeof(Control).GetMethod("OnKeyPress", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { new KeyPressEventArgs(character) });
+                Raise(control, "OnKeyPress", new KeyPressEventArgs(character));
+        }
+
+        /// <summary>Moves the mouse over a point of the editor and waits for it to rest there.</summary>
+        public static void Hover(SynEditControl control, int x, int y)
+        {
+            Raise(control, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, x, y, 0));
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < SystemInformation.MouseHoverTime + 300)
+                Application.DoEvents();
         }
     }
 }

@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Reflection;
 using System.Windows.Forms;
 using ActiproSoftware.SyntaxEditor;
 using ProgrammingSupport;
@@ -35,16 +33,11 @@ namespace Tests.ProgrammingSupport
             return tip.Visible ? ((InfoTipContext)tip.Tag).tipText : null;
         }
 
-        /// <summary>Moves the mouse over a point of the editor and waits for it to rest there.</summary>
+        /// <summary>Lets the mouse rest on the character at an offset.</summary>
         static void Hover(SynEditControl control, int offset)
         {
-            SyntaxEditor editor = Editor.Inner(control);
-            System.Drawing.Rectangle bounds = editor.SelectedView.GetCharacterBounds(offset);
-            MouseEventArgs move = new MouseEventArgs(MouseButtons.None, 0, bounds.Left + 1, bounds.Top + 1, 0);
-            typeof(Control).GetMethod("OnMouseMove", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { move });
-            Stopwatch watch = Stopwatch.StartNew();
-            while (watch.ElapsedMilliseconds < SystemInformation.MouseHoverTime + 300)
-                Application.DoEvents();
+            System.Drawing.Rectangle bounds = Editor.Inner(control).SelectedView.GetCharacterBounds(offset);
+            Editor.Hover(control, bounds.Left + 1, bounds.Top + 1);
         }
 
         [Fact]
@@ -177,8 +170,7 @@ namespace Tests.ProgrammingSupport
             Assert.Equal("ab\ncd\ne\nf", control.Contents);
 
             SyntaxEditor editor = Editor.Inner(control);
-            MouseEventArgs click = new MouseEventArgs(MouseButtons.Right, 1, 30, 5, 0);
-            typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(editor, new object[] { click });
+            Editor.Raise(control, "OnMouseDown", new MouseEventArgs(MouseButtons.Right, 1, 30, 5, 0));
             System.Drawing.Point screen = editor.PointToScreen(new System.Drawing.Point(30, 5));
             Assert.Contains("showContextMenu " + screen.X + " " + screen.Y, callback.Calls);
             Editor.Press(control, Keys.Apps);

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using ActiproSoftware.SyntaxEditor;
 using ProgrammingSupport;
@@ -25,14 +24,9 @@ namespace Tests.ProgrammingSupport
     [Collection("Editor")]
     public class MarginTests
     {
-        static void Invoke(SynEditControl control, string method, EventArgs e)
-        {
-            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Editor.Inner(control), new object[] { e });
-        }
-
         static void Mouse(SynEditControl control, string method, MouseButtons button, int x, int line)
         {
-            Invoke(control, method, new MouseEventArgs(button, 1, x, line * Editor.Inner(control).MinimumDisplayLineHeight + 3, 0));
+            Editor.Raise(control, method, new MouseEventArgs(button, 1, x, line * Editor.Inner(control).MinimumDisplayLineHeight + 3, 0));
         }
 
         /// <summary>The editor as it paints itself.</summary>
@@ -41,7 +35,7 @@ namespace Tests.ProgrammingSupport
             SyntaxEditor editor = Editor.Inner(control);
             Bitmap bitmap = new Bitmap(editor.Width, editor.Height);
             using (Graphics g = Graphics.FromImage(bitmap))
-                Invoke(control, "OnPaint", new PaintEventArgs(g, editor.ClientRectangle));
+                Editor.Raise(control, "OnPaint", new PaintEventArgs(g, editor.ClientRectangle));
             return bitmap;
         }
 
@@ -130,7 +124,7 @@ namespace Tests.ProgrammingSupport
             Application.DoEvents();
             Assert.Contains("data 1", callback.Calls);
 
-            Mouse(control, "OnMouseMove", MouseButtons.None, 5, 2);
+            Editor.Hover(control, 5, 2 * Editor.Inner(control).MinimumDisplayLineHeight + 3);
             Assert.Contains("tooltip 2", callback.Calls);
             Mouse(control, "OnMouseDown", MouseButtons.Right, 5, 1);
             Assert.Contains("profiler menu 1", callback.Calls);
