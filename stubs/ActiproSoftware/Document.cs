@@ -375,8 +375,6 @@ namespace ActiproSoftware.SyntaxEditor
 				m_steps.Add(new Step { Offset = offset, Removed = removed, Inserted = inserted });
 		}
 
-		public bool CanUndo { get { return m_steps.Count > 0; } }
-
 		public void Undo()
 		{
 			if (m_steps.Count == 0)

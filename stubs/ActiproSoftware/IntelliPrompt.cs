@@ -17,8 +17,7 @@ namespace ActiproSoftware.SyntaxEditor
 
 		internal IntelliPrompt(SyntaxEditor editor)
 		{
-			m_memberList = new IntelliPromptMemberList();
-			m_memberList.Editor = editor;
+			m_memberList = new IntelliPromptMemberList(editor);
 			m_infoTip = new IntelliPromptInfoTip(editor);
 			m_codeSnippets = new IntelliPromptCodeSnippets(editor);
 		}
@@ -57,15 +56,16 @@ namespace ActiproSoftware.SyntaxEditor
 	/// </summary>
 	public class IntelliPromptMemberList
 	{
-		internal SyntaxEditor Editor;
+		SyntaxEditor m_editor;
 		List<IntelliPromptMemberListItem> m_items = new List<IntelliPromptMemberListItem>();
 		ListPopup m_popup = new ListPopup();
 		TipPopup m_description = new TipPopup();
 		int m_start;
 		bool m_visible;
 
-		public IntelliPromptMemberList()
+		internal IntelliPromptMemberList(SyntaxEditor editor)
 		{
+			m_editor = editor;
 			m_popup.ItemClicked += (index, complete) =>
 			{
 				Select(index);
@@ -108,7 +108,7 @@ namespace ActiproSoftware.SyntaxEditor
 		/// <summary>One item starting with the text of the range replaces it; otherwise the list is shown.</summary>
 		public bool CompleteWord(int offset, int length)
 		{
-			string text = Editor.Document.GetSubstring(offset, length);
+			string text = m_editor.Document.GetSubstring(offset, length);
 			List<IntelliPromptMemberListItem> matches = m_items.FindAll(item => StartsWith(item, text));
 			if (matches.Count == 1)
 			{
@@ -128,8 +128,8 @@ namespace ActiproSoftware.SyntaxEditor
 			m_popup.ImageList = ImageList;
 			m_start = offset;
 			m_visible = true;
-			Rectangle bounds = Editor.SelectedView.GetCharacterBounds(offset);
-			m_popup.ShowAt(Editor, new Point(bounds.Left, bounds.Bottom), bounds.Height);
+			Rectangle bounds = m_editor.SelectedView.GetCharacterBounds(offset);
+			m_popup.ShowAt(m_editor, new Point(bounds.Left, bounds.Bottom), bounds.Height);
 			Follow();
 		}
 
@@ -137,15 +137,15 @@ namespace ActiproSoftware.SyntaxEditor
 		public void Complete()
 		{
 			IntelliPromptMemberListItem item = SelectedItem;
-			if (item != null && !Editor.RaiseMemberListClosing(false))
+			if (item != null && !m_editor.RaiseMemberListClosing(false))
 				Insert(item, m_start);
 		}
 
 		void Close()
 		{
-			Editor.RaiseMemberListClosing(true);
+			m_editor.RaiseMemberListClosing(true);
 			Hide();
-			Editor.RaiseMemberListClosed(true);
+			m_editor.RaiseMemberListClosed(true);
 		}
 
 		void Hide()
@@ -160,15 +160,15 @@ namespace ActiproSoftware.SyntaxEditor
 		{
 			bool shown = m_visible;
 			Hide();
-			string text = Editor.Document.Text;
-			int end = Math.Max(start, Editor.Caret.Offset);
+			string text = m_editor.Document.Text;
+			int end = Math.Max(start, m_editor.Caret.Offset);
 			while (end < text.Length && Document.IsWordChar(text[end]))
 				end++;
 			string pre = item.AutoCompletePreText ?? item.Text ?? "";
-			Editor.SelectedView.Replace(start, end, pre + (item.AutoCompletePostText ?? ""));
-			Editor.SelectedView.Selection.Select(start + pre.Length, start + pre.Length);
+			m_editor.SelectedView.Replace(start, end, pre + (item.AutoCompletePostText ?? ""));
+			m_editor.SelectedView.Selection.Select(start + pre.Length, start + pre.Length);
 			if (shown)
-				Editor.RaiseMemberListClosed(false);
+				m_editor.RaiseMemberListClosed(false);
 		}
 
 		void Select(int index)
@@ -176,11 +176,11 @@ namespace ActiproSoftware.SyntaxEditor
 			m_popup.SelectedIndex = index;
 			IntelliPromptMemberListItem item = SelectedItem;
 			if (item != null)
-				Editor.RaiseMemberListItemEvents();
+				m_editor.RaiseMemberListItemEvents();
 			if (item != null && !string.IsNullOrEmpty(item.Description))
 			{
 				m_description.Markup = item.Description;
-				m_description.ShowAt(Editor, Editor.PointToClient(m_popup.Parent.PointToScreen(new Point(m_popup.Right + 2, m_popup.Top))));
+				m_description.ShowAt(m_editor, m_editor.PointToClient(m_popup.Parent.PointToScreen(new Point(m_popup.Right + 2, m_popup.Top))));
 			}
 			else
 				m_description.Visible = false;
@@ -191,8 +191,8 @@ namespace ActiproSoftware.SyntaxEditor
 		{
 			if (!m_visible)
 				return;
-			int caret = Editor.Caret.Offset;
-			string typed = caret >= m_start ? Editor.Document.GetSubstring(m_start, caret - m_start) : null;
+			int caret = m_editor.Caret.Offset;
+			string typed = caret >= m_start ? m_editor.Document.GetSubstring(m_start, caret - m_start) : null;
 			if (typed == null || typed.Length > 0 && !Document.IsWordChar(typed[typed.Length - 1]))
 			{
 				Close();

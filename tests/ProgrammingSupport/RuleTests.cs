@@ -78,9 +78,12 @@ namespace Tests.ProgrammingSupport
             // A hidden member is found but not listed.
             Assert.True(user.lookupToken("Hidden", false, ref member));
             Assert.Null(member.m_MemberListItem);
-            IntelliPromptMemberList list = new IntelliPromptMemberList();
+            SynEditControl control = Editor.Create("");
+            IntelliPromptMemberList list = Editor.Inner(control).IntelliPrompt.MemberList;
+            list.Clear();
             user.appendAutoCompleteList(CompletionScope.Public, list);
             Assert.Equal(Editor.Tables.Members[1].Count - 2, list.Count);
+            Editor.Close(control);
 
             // Arguments count in host order and are seen only where private names are.
             Assert.True(user.lookupToken("Recompute", false, ref member));
