@@ -69,7 +69,7 @@ namespace ActiproSoftware.SyntaxEditor
 		}
 	}
 
-	public partial class Document
+	public class Document
 	{
 		static readonly LexicalState s_plainState = new LexicalState("PlainState");
 
@@ -141,7 +141,9 @@ namespace ActiproSoftware.SyntaxEditor
 			text = (text ?? "").Replace("\r\n", "\n").Replace('\r', '\n');
 			string removed = m_text.Substring(offset, length);
 			m_undoRedo.Record(offset, removed, text);
-			Follow(offset, removed, text);
+			// The collapsed nodes and the indicators follow the change.
+			m_outlining.Follow(offset, removed.Length, text.Length);
+			m_indicators.Follow(LineIndexOf(offset), removed.Split('\n').Length - 1, text.Split('\n').Length - 1);
 			m_text = m_text.Substring(0, offset) + text + m_text.Substring(offset + length);
 			m_lineStarts.Clear();
 			m_lineStarts.Add(0);

@@ -97,7 +97,7 @@ namespace ActiproSoftware.SyntaxEditor
 		}
 
 		/// <summary>The margins of one display line, which starts with document line line.</summary>
-		void PaintMargins(Graphics g, int displayLine, int line, int start, int end, int y)
+		void PaintMargins(Graphics g, int line, int start, int end, int y)
 		{
 			int lineHeight = LineHeight;
 			if (IndicatorMarginVisible)

@@ -88,16 +88,6 @@ namespace ActiproSoftware.SyntaxEditor
 		}
 	}
 
-	public partial class Document
-	{
-		// Before a change: the collapsed nodes and the indicators follow it.
-		void Follow(int offset, string removed, string inserted)
-		{
-			m_outlining.Follow(offset, removed.Length, inserted.Length);
-			m_indicators.Follow(LineIndexOf(offset), removed.Split('\n').Length - 1, inserted.Split('\n').Length - 1);
-		}
-	}
-
 	public class DisplayLine
 	{
 		internal DisplayLine(int startOffset)
@@ -134,7 +124,7 @@ namespace ActiproSoftware.SyntaxEditor
 		/// outermost collapsed ones among them (both by start), and the start offsets of the display
 		/// lines, which leave out what the collapsed nodes hide.
 		/// </summary>
-		void Layout()
+		void LayOutDisplayLines()
 		{
 			if (m_displayStarts != null)
 				return;
@@ -166,21 +156,21 @@ namespace ActiproSoftware.SyntaxEditor
 		/// <summary>The outermost collapsed nodes, by start: what the display lines leave out.</summary>
 		internal List<OutliningNode> Folds()
 		{
-			Layout();
+			LayOutDisplayLines();
 			return m_folds;
 		}
 
 		/// <summary>The nodes no collapsed node hides, by start.</summary>
 		List<OutliningNode> VisibleNodes()
 		{
-			Layout();
+			LayOutDisplayLines();
 			return m_visibleNodes;
 		}
 
 		/// <summary>The start offsets of the display lines.</summary>
 		internal List<int> DisplayStarts()
 		{
-			Layout();
+			LayOutDisplayLines();
 			return m_displayStarts;
 		}
 

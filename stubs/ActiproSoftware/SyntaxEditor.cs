@@ -32,7 +32,6 @@ namespace ActiproSoftware.SyntaxEditor
 		public Position Position { get { return m_editor.Document.OffsetToPosition(Offset); } }
 	}
 
-#pragma warning disable 67 // the popups, margins and mouse events come with later work
 	public partial class SyntaxEditor : Control
 	{
 		Document m_document;
@@ -78,7 +77,9 @@ namespace ActiproSoftware.SyntaxEditor
 		public event TokenMouseEventHandler TokenMouseDown;
 		public event TokenMouseEventHandler TokenMouseHover;
 		public event ContextMenuRequestEventHandler ContextMenuRequested;
+#pragma warning disable 67 // the plain stand-in indents nothing of its own for a handler to change
 		public event SmartIndentEventHandler SmartIndent;
+#pragma warning restore 67
 		public event UserMarginPaintEventHandler UserMarginPaint;
 		public event UserMarginMouseEventHandler UserMarginMouseHover;
 		public event CancelEventHandler IntelliPromptMemberListClosing;
@@ -130,8 +131,7 @@ namespace ActiproSoftware.SyntaxEditor
 		{
 			get
 			{
-				return (IndicatorMarginVisible ? IndicatorMarginWidth : 0) + (LineNumberMarginVisible ? LineNumberMarginWidth : 0)
-					+ (UserMarginVisible ? UserMarginWidth : 0) + SelectionMarginWidth + 2;
+				return SelectionMarginLeft + SelectionMarginWidth + 2;
 			}
 		}
 
@@ -323,7 +323,7 @@ namespace ActiproSoftware.SyntaxEditor
 				for (int display = m_firstLine, y = 0; display < starts.Count && y < ClientSize.Height; display++, y += lineHeight)
 				{
 					int start = starts[display], end = DisplayEnd(starts, display), line = m_document.LineIndexOf(start);
-					PaintMargins(g, display, line, start, end, y);
+					PaintMargins(g, line, start, end, y);
 					if (LineNumberMarginVisible)
 						TextRenderer.DrawText(g, (line + 1).ToString(), Font, new Rectangle(numbersLeft, y, LineNumberMarginWidth - 4, lineHeight),
 							SystemColors.GrayText, TextFormatFlags.Right | TextFormatFlags.NoPadding);
@@ -483,21 +483,21 @@ namespace ActiproSoftware.SyntaxEditor
 				case Keys.Delete:
 					return new KeyCommand(context => context.View.DeleteForward());
 				case Keys.Left:
-					return Move(shift, () => OutsideFolds(m_caret.Offset - 1, false));
+					return MoveCaret(shift, () => OutsideFolds(m_caret.Offset - 1, false));
 				case Keys.Right:
-					return Move(shift, () => OutsideFolds(m_caret.Offset + 1, true));
+					return MoveCaret(shift, () => OutsideFolds(m_caret.Offset + 1, true));
 				case Keys.Up:
-					return Move(shift, () => LineMove(-1));
+					return MoveCaret(shift, () => LineMove(-1));
 				case Keys.Down:
-					return Move(shift, () => LineMove(1));
+					return MoveCaret(shift, () => LineMove(1));
 				case Keys.PageUp:
-					return Move(shift, () => LineMove(-VisibleLines));
+					return MoveCaret(shift, () => LineMove(-VisibleLines));
 				case Keys.PageDown:
-					return Move(shift, () => LineMove(VisibleLines));
+					return MoveCaret(shift, () => LineMove(VisibleLines));
 				case Keys.Home:
-					return Move(shift, () => control ? 0 : DisplayStartOf(m_caret.Offset));
+					return MoveCaret(shift, () => control ? 0 : DisplayStartOf(m_caret.Offset));
 				case Keys.End:
-					return Move(shift, () => control ? m_document.Length : DisplayEndOf(m_caret.Offset));
+					return MoveCaret(shift, () => control ? m_document.Length : DisplayEndOf(m_caret.Offset));
 				case Keys.A:
 					return control ? new KeyCommand(context => context.View.Selection.SelectAll()) : null;
 				case Keys.C:
@@ -512,7 +512,7 @@ namespace ActiproSoftware.SyntaxEditor
 			return null;
 		}
 
-		EditCommand Move(bool extend, Func<int> target)
+		EditCommand MoveCaret(bool extend, Func<int> target)
 		{
 			return new KeyCommand(context =>
 			{
@@ -571,5 +571,4 @@ namespace ActiproSoftware.SyntaxEditor
 			Invalidate();
 		}
 	}
-#pragma warning restore 67
 }
