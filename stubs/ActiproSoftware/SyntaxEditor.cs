@@ -227,10 +227,12 @@ namespace ActiproSoftware.SyntaxEditor
 		}
 
 		// The selection follows the text around a change: offsets after it move with it, offsets
-		// inside what was removed go to the end of what was inserted.
+		// inside what was removed go to the end of what was inserted. A hover on the text before
+		// it ends.
 		void Document_TextChanged(object sender, DocumentModificationEventArgs e)
 		{
 			m_displayStarts = null;
+			HideHoverTip();
 			Selection selection = m_view.Selection;
 			selection.Select(Follow(selection.StartOffset, e), Follow(selection.EndOffset, e));
 			UpdateScrollBar();
