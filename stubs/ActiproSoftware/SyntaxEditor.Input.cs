@@ -84,9 +84,7 @@ namespace ActiproSoftware.SyntaxEditor
 		/// </summary>
 		bool MouseDownHandled(MouseEventArgs e)
 		{
-			HideHoverTip();
-			m_intelliPrompt.MemberList.Cancel();
-			m_intelliPrompt.CodeSnippets.ClosePicker();
+			ClosePopups();
 			if (e.Button == MouseButtons.Right)
 			{
 				RequestContextMenu(e.Location);
@@ -160,7 +158,7 @@ namespace ActiproSoftware.SyntaxEditor
 			HideHoverTip();
 		}
 
-		/// <summary>The editor lost the focus: the popups close, the info tip is the program's.</summary>
+		/// <summary>The editor lost the focus or was clicked: the popups close, the info tip is the program's.</summary>
 		void ClosePopups()
 		{
 			HideHoverTip();
