@@ -138,14 +138,12 @@ namespace libGIS
             if (this.IsUpToDate && !this.IsBeingRetrieved)
                 return;
 
-            // Counted before the working-handler test below, so a call that returns early there
-            // still leaves one more pending request on the map.
-            if (this.IsWebSource())
-                this.m_Map.NumberOfPendingRequests++;
-
             // Avoid redundant calls to the GIS Handlers
             if (this.Handler() != null && TestState.IsWorking(this.Handler().State))
                 return;
+
+            if (this.IsWebSource())
+                this.m_Map.NumberOfPendingRequests++;
 
             // A failed start is marked up to date so GetData does not retry it on every call, and
             // the pending count taken above is given back.

@@ -183,7 +183,7 @@ namespace libGIS
             this.m_SourceOpenStreet.ZoomLevel = zoomLevel;
             this.m_AllDataReceived = false;
             this.m_ProgressPercentage = 0;
-            this.m_Map.NumberOfPendingRequests = 0;
+            this.m_Map.NumberOfPendingRequests = 1;
             
             this.m_HandlerOpenStreet.Refresh();
             this.IsBeingRetrieved = false;

@@ -161,7 +161,7 @@ namespace libGIS
             this.m_SourceVirtualEarth.ZoomLevel = zoomLevel;
             this.m_AllDataReceived = false;
             m_ProgressPercentage = 0;
-            m_Map.NumberOfPendingRequests = 0;
+            m_Map.NumberOfPendingRequests = 1;
 
             this.m_HandlerVirtualEarth.Refresh();
             this.IsBeingRetrieved = false;

@@ -95,7 +95,23 @@ namespace Tests.LibGIS
         {
             GISMap map = Map(OPENSTREET, "", "tiles");
             using (Form form = Window(map))
-                Assert.True(Shows(Shown(form, s => Shows(s, 125, 75, Blue)), 125, 75, Blue));
+            {
+                // Paints while the tiles load ask for them again; once they are in, the "Retrieving data from server..."
+                // label, white and black text from (10,10), is gone.
+                form.Refresh();
+                form.Refresh();
+                Bitmap shown = Shown(form, s => Shows(s, 125, 75, Blue) && !Label(s));
+                Assert.True(Shows(shown, 125, 75, Blue));
+                Assert.False(Label(shown));
+            }
+        }
+
+        static bool Label(Bitmap shown)
+        {
+            for (int x = 10; x < 60; x += 4)
+                if (Shows(shown, x, 16, Color.White) || Shows(shown, x, 16, Black))
+                    return true;
+            return false;
         }
 
         [Fact]
