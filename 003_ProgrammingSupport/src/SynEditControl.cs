@@ -278,7 +278,9 @@ namespace ProgrammingSupport {
                 }
             }
             if(syntaxEditor.UserMarginVisible) {
-                if(e.MenuLocation.X < syntaxEditor.UserMarginWidth) {
+                // The user margin stands right of the indicator and line-number margins.
+                int userMarginLeft = (syntaxEditor.IndicatorMarginVisible ? syntaxEditor.IndicatorMarginWidth : 0) + (syntaxEditor.LineNumberMarginVisible ? syntaxEditor.LineNumberMarginWidth : 0);
+                if(e.MenuLocation.X >= userMarginLeft && e.MenuLocation.X < userMarginLeft + syntaxEditor.UserMarginWidth) {
                     m_callBack.showProfilerMarginContextMenu(menuLocation.X, menuLocation.Y, textLocation.Line);
                     return;
                 }

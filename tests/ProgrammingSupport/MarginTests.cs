@@ -128,6 +128,12 @@ namespace Tests.ProgrammingSupport
             Assert.Contains("tooltip 2", callback.Calls);
             Mouse(control, "OnMouseDown", MouseButtons.Right, 5, 1);
             Assert.Contains("profiler menu 1", callback.Calls);
+            // Right of the indicator margin, the profiler margin still gives its own menu; the text gives the other.
+            control.IndicatorMarginVisible = true;
+            Mouse(control, "OnMouseDown", MouseButtons.Right, 18 + width - 2, 2);
+            Assert.Contains("profiler menu 2", callback.Calls);
+            Mouse(control, "OnMouseDown", MouseButtons.Right, 18 + width + 40, 2);
+            Assert.Contains(callback.Calls, call => call.StartsWith("showContextMenu"));
             Editor.Close(control);
         }
 
