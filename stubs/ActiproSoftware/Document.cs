@@ -286,9 +286,15 @@ namespace ActiproSoftware.SyntaxEditor
 			m_undoRedo.Clear();
 		}
 
+		/// <summary>The text is encoded before the file is opened, so a text the encoding can't hold leaves the file as it was.</summary>
 		public void SaveFile(string path, Encoding encoding, LineEndStyle lineEndStyle)
 		{
-			File.WriteAllText(path, m_text.Replace("\n", Environment.NewLine), encoding);
+			byte[] preamble = encoding.GetPreamble(), bytes = encoding.GetBytes(m_text.Replace("\n", Environment.NewLine));
+			using (FileStream file = File.Create(path))
+			{
+				file.Write(preamble, 0, preamble.Length);
+				file.Write(bytes, 0, bytes.Length);
+			}
 		}
 
 		/// <summary>The first line from startLine on that holds an indicator of that name, else -1.</summary>

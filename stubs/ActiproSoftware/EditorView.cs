@@ -186,7 +186,7 @@ namespace ActiproSoftware.SyntaxEditor
 		}
 
 		// A selection that ends at the start of a line leaves that line out; the changed lines
-		// end up selected.
+		// end up selected. When no line changes, the document is left untouched.
 		void ChangeLines(Func<string, string> change)
 		{
 			Document document = m_editor.Document;
@@ -195,10 +195,14 @@ namespace ActiproSoftware.SyntaxEditor
 			if (last > first && document.Lines[last].StartOffset == m_selection.Max)
 				last--;
 			int start = document.Lines[first].StartOffset, end = document.Lines[last].EndOffset;
-			string[] lines = document.GetSubstring(start, end - start).Split('\n');
+			string text = document.GetSubstring(start, end - start);
+			string[] lines = text.Split('\n');
 			for (int i = 0; i < lines.Length; i++)
 				lines[i] = change(lines[i]);
-			int length = document.Replace(start, end - start, string.Join("\n", lines), false);
+			string changed = string.Join("\n", lines);
+			if (changed == text)
+				return;
+			int length = document.Replace(start, end - start, changed, false);
 			m_selection.Select(start, start + length);
 		}
 

@@ -199,6 +199,9 @@ namespace Tests.ProgrammingSupport
             Assert.Equal(Encoding.Unicode.GetPreamble(), SubArray(File.ReadAllBytes(saved), 2));
             Assert.Equal(0, control.SaveEncodedFile(saved, 65001, out message));
             Assert.Equal("c\u00e9\ny;c\u00e9\n".Replace("\n", Environment.NewLine), File.ReadAllText(saved));
+            // A text US-ASCII can't hold is not saved, and the file keeps what it had.
+            Assert.Equal(6, control.SaveEncodedFile(saved, 20127, out message));
+            Assert.Equal("c\u00e9\ny;c\u00e9\n".Replace("\n", Environment.NewLine), File.ReadAllText(saved));
             Assert.Equal(4, control.SaveEncodedFile(Path.Combine(missing, "x.mod"), 0, out message));
             Editor.Close(control);
         }
@@ -219,6 +222,10 @@ namespace Tests.ProgrammingSupport
             Assert.Equal("CommentStyle", Editor.Style(control, "a := 1;"));
             control.UncommentSelection();
             Assert.Equal("a := 1;\n  b := 2;\nc := 3;\n", control.Contents);
+            // Nothing left to uncomment: no change to undo, so Undo takes back the uncomment.
+            control.UncommentSelection();
+            control.UndoLastAction();
+            Assert.Equal("!a := 1;\n!  b := 2;\nc := 3;\n", control.Contents);
             Editor.Close(control);
         }
 
