@@ -85,7 +85,7 @@ namespace ActiproSoftware.SyntaxEditor
 		public Selection Selection { get { return m_selection; } }
 		public FindReplace FindReplace { get { return m_findReplace; } }
 		public DisplayLineCollection DisplayLines { get { return new DisplayLineCollection(m_editor.DisplayStarts()); } }
-		public bool HorizontalScrollbarVisible { get { return false; } }
+		public bool HorizontalScrollbarVisible { get { return m_editor.HorizontalScrollBarShown; } }
 
 		/// <summary>The view: the editor right of the indicator margin.</summary>
 		public Rectangle Bounds
@@ -232,7 +232,9 @@ namespace ActiproSoftware.SyntaxEditor
 
 		public void ScrollToCaret()
 		{
-			m_editor.ScrollToLine(SyntaxEditor.DisplayLineOf(m_editor.DisplayStarts(), m_editor.Caret.Offset));
+			List<int> starts = m_editor.DisplayStarts();
+			int line = SyntaxEditor.DisplayLineOf(starts, m_editor.Caret.Offset);
+			m_editor.ScrollTo(line, m_editor.Column(starts[line], m_editor.Caret.Offset));
 		}
 	}
 

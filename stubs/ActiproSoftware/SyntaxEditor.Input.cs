@@ -70,7 +70,7 @@ namespace ActiproSoftware.SyntaxEditor
 		Token TokenAt(Point location)
 		{
 			int line = DisplayLineAt(location);
-			if (location.X < TextLeft || line < 0)
+			if (location.X < TextAreaLeft || line < 0)
 				return null;
 			List<int> starts = DisplayStarts();
 			int offset = OffsetAt(starts, line, (int)((location.X - TextLeft) / CharWidth));

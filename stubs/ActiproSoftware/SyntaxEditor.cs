@@ -1,6 +1,6 @@
 // Stands in for the SyntaxEditor library's editor control: a plain WinForms control that paints
 // the document's tokens in their styles with a line-number margin, keeps a caret and a selection
-// moved by mouse and keys, scrolls vertically, and turns keys into edit commands. Borders, fills,
+// moved by mouse and keys, scrolls both ways, and turns keys into edit commands. Borders, fills,
 // bracket and current-line highlighting, indentation guides and word-wrap glyphs only keep their
 // values.
 using System;
@@ -39,7 +39,9 @@ namespace ActiproSoftware.SyntaxEditor
 		Caret m_caret;
 		IntelliPrompt m_intelliPrompt;
 		VScrollBar m_vScroll = new VScrollBar();
-		int m_firstLine;
+		HScrollBar m_hScroll = new HScrollBar();
+		int m_firstLine, m_firstColumn;
+		bool m_hScrollShown;
 		int m_suspended;
 		bool m_dragging, m_userEdit, m_pressHandled;
 		Keys m_keyData;
@@ -60,6 +62,10 @@ namespace ActiproSoftware.SyntaxEditor
 			m_vScroll.Cursor = Cursors.Default;
 			m_vScroll.Scroll += (sender, e) => { m_firstLine = m_vScroll.Value; Invalidate(); };
 			Controls.Add(m_vScroll);
+			m_hScroll.Dock = DockStyle.Bottom;
+			m_hScroll.Cursor = Cursors.Default;
+			m_hScroll.Scroll += (sender, e) => { m_firstColumn = m_hScroll.Value; Invalidate(); };
+			Controls.Add(m_hScroll);
 			Cursor = Cursors.IBeam;
 			BackColor = Color.White;
 			ForeColor = Color.Black;
@@ -127,13 +133,16 @@ namespace ActiproSoftware.SyntaxEditor
 			get { return (int)(Math.Max(3, m_document.Lines.Count.ToString().Length) * CharWidth) + 8; }
 		}
 
-		internal int TextLeft
+		/// <summary>The text area starts right of the margins; the text in it is scrolled by whole columns.</summary>
+		internal int TextAreaLeft
 		{
 			get
 			{
-				return SelectionMarginLeft + SelectionMarginWidth + 2;
+				return SelectionMarginLeft + SelectionMarginWidth;
 			}
 		}
+
+		internal int TextLeft { get { return TextAreaLeft + 2 - (int)(m_firstColumn * CharWidth); } }
 
 		public bool AcceptsTab { get; set; }
 		public bool ConvertTabsToSpaces { get; set; }
@@ -163,7 +172,9 @@ namespace ActiproSoftware.SyntaxEditor
 			}
 		}
 
-		internal int VisibleLines { get { return Math.Max(1, ClientSize.Height / LineHeight); } }
+		internal int VisibleLines { get { return Math.Max(1, (ClientSize.Height - (m_hScrollShown ? m_hScroll.Height : 0)) / LineHeight); } }
+		internal int VisibleColumns { get { return Math.Max(1, (int)((ClientSize.Width - TextAreaLeft - 2 - (m_vScroll.Visible ? m_vScroll.Width : 0)) / CharWidth)); } }
+		internal bool HorizontalScrollBarShown { get { return m_hScrollShown; } }
 		internal int FirstLine { get { return m_firstLine; } }
 
 		public ScrollBarType ScrollBarType
@@ -208,7 +219,7 @@ namespace ActiproSoftware.SyntaxEditor
 				m_document.LanguageLoaded += Document_LanguageLoaded;
 				WatchMargins(true);
 				m_view.Selection.Select(0, 0);
-				m_firstLine = 0;
+				m_firstLine = m_firstColumn = 0;
 				UpdateScrollBar();
 				Invalidate();
 			}
@@ -252,14 +263,23 @@ namespace ActiproSoftware.SyntaxEditor
 
 		internal bool UserEdit { get { return m_userEdit; } }
 
+		// Each bar is shown as the type allows: a forced one always, the other when the text does not fit.
 		internal void UpdateScrollBar()
 		{
 			if (m_document == null)
 				return;
-			int lines = DisplayStarts().Count;
-			bool forced = m_scrollBarType == ScrollBarType.ForcedVertical || m_scrollBarType == ScrollBarType.ForcedBoth;
-			bool allowed = forced || m_scrollBarType == ScrollBarType.Vertical || m_scrollBarType == ScrollBarType.Both;
-			m_vScroll.Visible = allowed && (forced || lines > VisibleLines);
+			List<int> starts = DisplayStarts();
+			int lines = starts.Count, columns = 0;
+			for (int i = 0; i < lines; i++)
+				columns = Math.Max(columns, Column(starts[i], DisplayEnd(starts, i)));
+			m_hScrollShown = ShowScrollBar(ScrollBarType.Horizontal, ScrollBarType.ForcedHorizontal, columns > VisibleColumns);
+			m_hScroll.Visible = m_hScrollShown;
+			m_firstColumn = Math.Max(0, Math.Min(m_firstColumn, columns - VisibleColumns + 1));
+			m_hScroll.Minimum = 0;
+			m_hScroll.LargeChange = VisibleColumns;
+			m_hScroll.Maximum = Math.Max(0, columns);
+			m_hScroll.Value = Math.Min(m_firstColumn, m_hScroll.Maximum);
+			m_vScroll.Visible = ShowScrollBar(ScrollBarType.Vertical, ScrollBarType.ForcedVertical, lines > VisibleLines);
 			m_firstLine = Math.Max(0, Math.Min(m_firstLine, lines - 1));
 			m_vScroll.Minimum = 0;
 			m_vScroll.LargeChange = VisibleLines;
@@ -267,12 +287,22 @@ namespace ActiproSoftware.SyntaxEditor
 			m_vScroll.Value = Math.Min(m_firstLine, m_vScroll.Maximum);
 		}
 
-		internal void ScrollToLine(int line)
+		bool ShowScrollBar(ScrollBarType type, ScrollBarType forced, bool needed)
+		{
+			return m_scrollBarType == forced || m_scrollBarType == ScrollBarType.ForcedBoth
+				|| needed && (m_scrollBarType == type || m_scrollBarType == ScrollBarType.Both);
+		}
+
+		internal void ScrollTo(int line, int column)
 		{
 			if (line < m_firstLine)
 				m_firstLine = line;
 			else if (line >= m_firstLine + VisibleLines)
 				m_firstLine = line - VisibleLines + 1;
+			if (column < m_firstColumn)
+				m_firstColumn = column;
+			else if (column >= m_firstColumn + VisibleColumns)
+				m_firstColumn = column - VisibleColumns + 1;
 			UpdateScrollBar();
 			Invalidate();
 		}
@@ -317,6 +347,7 @@ namespace ActiproSoftware.SyntaxEditor
 			if (LineNumberMarginVisible)
 				g.FillRectangle(SystemBrushes.Control, numbersLeft, 0, LineNumberMarginWidth, ClientSize.Height);
 			PaintMargins(g);
+			Rectangle textArea = new Rectangle(TextAreaLeft, 0, ClientSize.Width - TextAreaLeft, ClientSize.Height);
 			string text = m_document.Text;
 			List<int> starts = DisplayStarts();
 			using (SolidBrush selectionBrush = new SolidBrush(Color.FromArgb(173, 214, 255)))
@@ -329,6 +360,7 @@ namespace ActiproSoftware.SyntaxEditor
 					if (LineNumberMarginVisible)
 						TextRenderer.DrawText(g, (line + 1).ToString(), Font, new Rectangle(numbersLeft, y, LineNumberMarginWidth - 4, lineHeight),
 							SystemColors.GrayText, TextFormatFlags.Right | TextFormatFlags.NoPadding);
+					g.SetClip(textArea);
 					if (showSelection && selectionMin <= end && selectionMax > start)
 					{
 						float x0 = left + Column(start, Math.Max(start, selectionMin)) * charWidth;
@@ -336,12 +368,14 @@ namespace ActiproSoftware.SyntaxEditor
 						g.FillRectangle(selectionBrush, x0, y, x1 - x0, lineHeight);
 					}
 					DrawDisplayLine(g, text, start, end, left, y, lineHeight);
+					g.ResetClip();
 				}
 			}
 			if (Focused)
 			{
 				Rectangle caret = m_view.GetCharacterBounds(m_caret.Offset);
-				g.DrawLine(Pens.Black, caret.Left, caret.Top, caret.Left, caret.Bottom - 1);
+				if (caret.Left >= textArea.Left)
+					g.DrawLine(Pens.Black, caret.Left, caret.Top, caret.Left, caret.Bottom - 1);
 			}
 			base.OnPaint(e);
 		}

@@ -274,6 +274,16 @@ namespace Tests.ProgrammingSupport
             Editor.Press(control, Keys.Control | Keys.Return);
             Assert.Contains("OnKeyDown " + (int)Keys.Return, callback.Calls);
             Assert.Equal("ax\n\tb\n", control.Contents);
+
+            // A line wider than the editor shows the horizontal bar with the option on, not with it off.
+            control.Contents = new string('x', 200);
+            int displayLines = 0;
+            bool horizontal = true;
+            control.GetDisplayLineInfo(ref displayLines, ref horizontal);
+            Assert.False(horizontal);
+            control.HorizontalScrollbar = true;
+            control.GetDisplayLineInfo(ref displayLines, ref horizontal);
+            Assert.True(horizontal);
             Editor.Close(control);
         }
     }
