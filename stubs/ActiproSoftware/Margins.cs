@@ -18,25 +18,25 @@ namespace ActiproSoftware.SyntaxEditor
 		public bool IndicatorMarginVisible
 		{
 			get { return m_indicatorMarginVisible; }
-			set { m_indicatorMarginVisible = value; Invalidate(); }
+			set { m_indicatorMarginVisible = value; UpdateScrollBar(); Invalidate(); }
 		}
 
 		public int IndicatorMarginWidth
 		{
 			get { return m_indicatorMarginWidth; }
-			set { m_indicatorMarginWidth = value; Invalidate(); }
+			set { m_indicatorMarginWidth = value; UpdateScrollBar(); Invalidate(); }
 		}
 
 		public bool UserMarginVisible
 		{
 			get { return m_userMarginVisible; }
-			set { m_userMarginVisible = value; Invalidate(); }
+			set { m_userMarginVisible = value; UpdateScrollBar(); Invalidate(); }
 		}
 
 		public int UserMarginWidth
 		{
 			get { return m_userMarginWidth; }
-			set { m_userMarginWidth = value; Invalidate(); }
+			set { m_userMarginWidth = value; UpdateScrollBar(); Invalidate(); }
 		}
 
 		public Font UserMarginFont { get; set; }
@@ -44,7 +44,7 @@ namespace ActiproSoftware.SyntaxEditor
 		public int SelectionMarginWidth
 		{
 			get { return m_selectionMarginWidth; }
-			set { m_selectionMarginWidth = value; Invalidate(); }
+			set { m_selectionMarginWidth = value; UpdateScrollBar(); Invalidate(); }
 		}
 
 		int UserMarginLeft

@@ -124,7 +124,7 @@ namespace ActiproSoftware.SyntaxEditor
 		public bool LineNumberMarginVisible
 		{
 			get { return m_lineNumberMarginVisible; }
-			set { m_lineNumberMarginVisible = value; Invalidate(); }
+			set { m_lineNumberMarginVisible = value; UpdateScrollBar(); Invalidate(); }
 		}
 
 		/// <summary>Room for the digits of the last line number.</summary>
