@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -55,10 +56,12 @@ namespace Host
                 {
                     foreach (string line in script)
                     {
-                        if (line.Trim().Length > 0 && !line.StartsWith("#"))
+                        if (line.Trim().Length > 0 && !line.StartsWith("#") && line.Trim() != "Show")
                             Console.WriteLine(Call(editor, manager, line));
                     }
-                    form.Close();
+                    // A line "Show" keeps the window open once the script is done.
+                    if (!script.Any(line => line.Trim() == "Show"))
+                        form.Close();
                 };
             }
             Application.Run(form);
