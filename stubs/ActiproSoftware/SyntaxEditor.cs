@@ -293,8 +293,10 @@ namespace ActiproSoftware.SyntaxEditor
 				|| needed && (m_scrollBarType == type || m_scrollBarType == ScrollBarType.Both);
 		}
 
+		// Only a move updates the bars: every change of the text, margins or size has already measured them.
 		internal void ScrollTo(int line, int column)
 		{
+			int firstLine = m_firstLine, firstColumn = m_firstColumn;
 			if (line < m_firstLine)
 				m_firstLine = line;
 			else if (line >= m_firstLine + VisibleLines)
@@ -303,6 +305,8 @@ namespace ActiproSoftware.SyntaxEditor
 				m_firstColumn = column;
 			else if (column >= m_firstColumn + VisibleColumns)
 				m_firstColumn = column - VisibleColumns + 1;
+			if (m_firstLine == firstLine && m_firstColumn == firstColumn)
+				return;
 			UpdateScrollBar();
 			Invalidate();
 		}
