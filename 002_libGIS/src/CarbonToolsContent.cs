@@ -100,9 +100,14 @@ namespace libGIS
             // If the boundingbox has changed, update the content
             if (!this.IsUpToDate)
             {
-                // First stop the retriever if it refers to an older boundingbox
+                // First stop the retriever if it refers to an older boundingbox; an aborted
+                // request raises no OperationDone, so its pending count is given back here
                 if (this.Handler() != null && TestState.IsWorking(this.Handler().State))
+                {
                     this.Abort();
+                    if (this.IsWebSource())
+                        this.m_Map.NumberOfPendingRequests--;
+                }
                 // Claim the attention if the content is not up to date
                 this.IsBeingRetrieved = false;
             }

@@ -252,9 +252,12 @@ namespace libGIS
 			bbox.MinY = gisY0;
 			bbox.MaxX = gisX1;
 			bbox.MaxY = gisY1;
-			// A retrieval for the old extent is cancelled so a fresh one can start.
+			// A retrieval for the old extent is cancelled so a fresh one can start; a working one
+			// gives its pending count back, since an aborted request raises no OperationDone.
 			if(IsUpToDate == false) 
 			{
+				if(CarbonTools.TestState.IsWorking(m_HandlerWFS.State))
+					--m_Map.NumberOfPendingRequests;
 				Abort();
 				IsBeingRetrieved = false;
 			}

@@ -17,6 +17,7 @@ namespace Tests.LibGIS
     {
         const int WMS = 1, WFS = 2, VIRTUALEARTH = 7, OPENSTREET = 8;
         static readonly Color Blue = Color.FromArgb(0, 0, 255), Black = Color.FromArgb(0, 0, 0), Red = Color.FromArgb(255, 0, 0);
+        static readonly Color Green = Color.FromArgb(0, 255, 0);
         static readonly string Server;
 
         static WebSourceTests()
@@ -35,15 +36,20 @@ namespace Tests.LibGIS
         {
             GISMap map = new GISMap();
             map.ClearAllErrors();
-            map.AddGISSource("web");
-            map.SetType("web", type);
-            map.SetSource("web", Server + service);
+            Add(map, "web", type, service, layers);
+            return map;
+        }
+
+        static void Add(GISMap map, string source, int type, string service, params string[] layers)
+        {
+            map.AddGISSource(source);
+            map.SetType(source, type);
+            map.SetSource(source, Server + service);
             foreach (string layer in layers)
             {
-                map.AddGISLayer("web", layer);
+                map.AddGISLayer(source, layer);
                 map.SetLayer(layer, "Title of " + layer + " (" + layer + ")");
             }
-            return map;
         }
 
         [Fact]
@@ -94,14 +100,17 @@ namespace Tests.LibGIS
         public void WindowRepaintsAsTilesArrive()
         {
             GISMap map = Map(OPENSTREET, "", "tiles");
+            Add(map, "wms", WMS, "wms", "water");
+            Add(map, "wfs", WFS, "wfs", "towns");
+            map.SetFillColor("towns", 0x00FF00);
             using (Form form = Window(map))
             {
-                // Paints while the tiles load ask for them again; once they are in, the "Retrieving data from server..."
-                // label, white and black text from (10,10), is gone.
+                // Paints while the tiles, the WMS image and the WFS towns load ask for them again; once they are in,
+                // the "Retrieving data from server..." label, white and black text from (10,10), is gone.
                 form.Refresh();
                 form.Refresh();
-                Bitmap shown = Shown(form, s => Shows(s, 125, 75, Blue) && !Label(s));
-                Assert.True(Shows(shown, 125, 75, Blue));
+                Bitmap shown = Shown(form, s => Shows(s, 150, 150, Green) && !Label(s));
+                Assert.True(Shows(shown, 125, 75, Blue) && Shows(shown, 150, 150, Green));
                 Assert.False(Label(shown));
             }
         }
