@@ -79,7 +79,7 @@ namespace Tests.LibGIS
             GISMap map = Map(WFS, "wfs", "towns");
             map.SetFillColor("towns", 0x00FF00);
             Bitmap printed = Print(map);
-            Assert.True(Shows(printed, 150, 150, Color.FromArgb(0, 255, 0)) && Shows(printed, 37, 136, Color.FromArgb(0, 255, 0)));
+            Assert.True(Shows(printed, 150, 150, Green) && Shows(printed, 37, 136, Green));
             Assert.True(Shows(printed, 125, 75, Color.FromArgb(0)));
             Assert.Equal(0, Errors(map));
         }
