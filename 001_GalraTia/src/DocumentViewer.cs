@@ -150,7 +150,9 @@ namespace GalraTia
                     }
 
                     // Avoid Navigate(filename) if possible - This makes it possible to use internal #hyperlinks from the main Aimms document
-                    if (m_Browser.Url == null || m_Browser.Url.ToString() != actualFileNameToUse)
+                    // A local file is compared by its path, as the browser holds it as a file:// address.
+                    if (m_Browser.Url == null || (m_Browser.Url.ToString() != actualFileNameToUse
+                        && !(m_Browser.Url.IsFile && m_Browser.Url.LocalPath == actualFileNameToUse)))
                     {
                         // Going through about:blank first lets the later Navigate load even when
                         // the browser would otherwise treat it as a repeat.
