@@ -817,7 +817,9 @@ namespace GalraTia
       char ch = pos<len ? customFormat[pos] : (char)0;
       if (delims.IndexOf(ch)>=0)
       {
-        translatedSpecifier = ch.ToString();
+        // A single quote would open a literal section in the picker's format; quoted and doubled
+        // it shows as one quote.
+        translatedSpecifier = ch=='\'' ? "''''" : ch.ToString();
         parsed_length = 1;
         // Returns false when this delimiter is the last character of the string, so the caller's
         // loop stops and the caller appends this final piece itself after the loop.
