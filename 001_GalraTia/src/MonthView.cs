@@ -447,8 +447,7 @@ namespace GalraTia
                     m_Identifier2.put_Value(0, m_MonthCalendar.SelectionEnd);
                 }
 
-                // This reset is skipped when put_Value throws, because the catch below comes after
-                // it and the flag would stay set.
+                // The catch below resets this flag too when put_Value throws.
                 ignoreDateUpdates = false;
 
                 if (hasChanged)
@@ -463,6 +462,7 @@ namespace GalraTia
             }
             catch
             {
+                ignoreDateUpdates = false;
             }
         }
 
