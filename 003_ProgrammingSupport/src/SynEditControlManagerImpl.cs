@@ -823,17 +823,31 @@ public class SynEditControlManagerImpl : SyntaxSupport
 
 // --
 // Reads the settings a former version of this assembly wrote: its types bind to this version.
+// Only the types a settings file holds are read; any other type stops the load.
 // --
 public class MultiVersionDeserializationBinder : SerializationBinder
 {
+	static readonly Type[] s_settingsTypes = { typeof(LanguageHighlightingCategoryCollection), typeof(LanguageHighlightingCategory),
+		typeof(LanguageHighlightingStyle), typeof(DefaultFont), typeof(MiscSettings), typeof(LiteralElementCheckStyle),
+		typeof(System.Collections.ArrayList), typeof(System.Drawing.Color) };
+
 	public override Type BindToType(string assemblyName, string typeName)
 	{
 		Assembly current = Assembly.GetExecutingAssembly();
+		Type type;
 		if (new AssemblyName(assemblyName).Name == current.GetName().Name)
 		{
-			return current.GetType(typeName);
+			type = current.GetType(typeName);
 		}
-		return Type.GetType(typeName + ", " + assemblyName);
+		else
+		{
+			type = Type.GetType(typeName + ", " + assemblyName);
+		}
+		if (Array.IndexOf(s_settingsTypes, type) < 0)
+		{
+			throw new SerializationException("Not a type of the settings: " + typeName);
+		}
+		return type;
 	}
 }
 

@@ -272,7 +272,25 @@ namespace Tests.ProgrammingSupport
             manager.LanguageHCC = defaults;
             manager.Settings = new MiscSettings();
             Assert.True(Editor.Manager.StoreSettings());
+
+            // A file holding a type the settings don't use is not read.
+            string file = Path.Combine(SettingsFolder, "SyntaxEditor-1.0.0.0.cfg");
+            using (FileStream stream = File.Create(file))
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(stream, new Foreign());
+            Assert.False(Editor.Manager.LoadSettings());
+            Assert.False(Foreign.Built);
+            Assert.True(Editor.Manager.StoreSettings());
             Editor.Close(control);
+        }
+
+        /// <summary>A type the settings don't hold: records that a load built one.</summary>
+        [Serializable]
+        public class Foreign
+        {
+            public static bool Built;
+
+            [System.Runtime.Serialization.OnDeserialized]
+            void Deserialized(System.Runtime.Serialization.StreamingContext context) { Built = true; }
         }
 
         static T Find<T>(Control parent, string text = null) where T : Control
