@@ -1961,9 +1961,9 @@ namespace ProgrammingSupport {
             FindReplaceOptions frOptions = new FindReplaceOptions();
             FindReplaceResultSet findReplaceResults = new FindReplaceResultSet();
 
-            // Incremental search is switched on before the find runs, and the method never
-            // switches it off again.
-            syntaxEditor.SelectedView.FindReplace.IncrementalSearch.Active = true;
+            // Incremental search is switched off before the find runs, so the keys typed after it
+            // edit the text.
+            syntaxEditor.SelectedView.FindReplace.IncrementalSearch.Active = false;
 
             // This setting is overwritten below before the find runs. The match is selected by
             // hand after the search instead.

@@ -141,6 +141,7 @@ namespace Tests.ProgrammingSupport
             SynEditControl control = Editor.Create("Alpha beta alphabet\nbeta ALPHA\n");
             Assert.True(control.FindAndSelect("alpha", 0x11));
             Assert.Equal(0, control.CaretOffset - 5);
+            Assert.False(Editor.Inner(control).SelectedView.FindReplace.IncrementalSearch.Active);
             Assert.True(control.FindAndSelect("alpha", 0x11));
             Assert.Equal("alpha", control.SelectedText);
             Assert.Equal(16, control.CaretOffset);
