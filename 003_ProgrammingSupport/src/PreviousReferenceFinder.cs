@@ -73,15 +73,15 @@ namespace ProgrammingSupport
 				int nCurrentNestingDepth = pPrevToken.NestingDepth;
 				do
 				{
-					// Searches backwards; if no opening bracket is found the loop stops where the
-					// search left the stream.
+					// Searches backwards; if no opening bracket is found, or the one found opens the
+					// text, the loop stops where the search left the stream.
 					if (!pStream.Find("BracketStartToken", false))
 					{ // The Ending Token '[' has not been found
 						break;
 					}
 
 				} 
-				while (PreviousValidToken(pStream).NestingDepth != (nCurrentNestingDepth-1));
+				while (PreviousValidToken(pStream) != null && PreviousValidToken(pStream).NestingDepth != (nCurrentNestingDepth-1));
 
 				// Get the Token before the opening Bracket which is the last
 				// token of an Attribute Reference

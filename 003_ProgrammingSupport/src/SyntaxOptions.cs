@@ -202,9 +202,9 @@ namespace ProgrammingSupport
 		{
 			get
 			{
-				// With more than one style the preview is generic. With one style it is that
-				// style's own text.
-				if (List.Count > 1)
+				// With no style or more than one the preview is generic. With one style it is
+				// that style's own text.
+				if (List.Count != 1)
 				{
 					return "Syntax Style";
 				}

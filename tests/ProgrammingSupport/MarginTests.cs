@@ -235,6 +235,10 @@ namespace Tests.ProgrammingSupport
             SynEditControl control = Editor.Create("display Total;\n");
             int fontHeight = Editor.Manager.fontHeight;
             LanguageHighlightingCategoryCollection defaults = manager.LanguageHCC;
+            LanguageHighlightingCategory category = defaults[0].Clone();
+            while (category.Count > 0)
+                category.Remove(category[0]);
+            Assert.Equal("Syntax Style", category.previewText);
 
             // The dialog: a bigger font, a tab width, the unknown identifiers bold; OK applies and stores.
             EventHandler idle = null;

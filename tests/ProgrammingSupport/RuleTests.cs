@@ -61,6 +61,16 @@ namespace Tests.ProgrammingSupport
             Assert.False(TokenStreamSearcher.FindBackward(stream, BravozaTokenIds.CommaToken));
             Assert.Equal(0, stream.Position);
             Assert.False(TokenStreamSearcher.FindBackward(stream, BravozaTokenIds.SemiColonToken));
+
+            // The reference before a tuple that opens the text is empty.
+            control.Contents = "a.b[c] := 1";
+            string reference = "";
+            new PreviousReferenceFinder().PrevReference(document.GetTokenStream(6), ref reference);
+            Assert.Equal("a.b", reference);
+            control.Contents = "[c] := 1";
+            reference = "";
+            new PreviousReferenceFinder().PrevReference(document.GetTokenStream(3), ref reference);
+            Assert.Equal("", reference);
             Editor.Close(control);
         }
 
