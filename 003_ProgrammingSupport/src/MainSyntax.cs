@@ -445,7 +445,7 @@ namespace ProgrammingSupport
                     // When the first non-whitespace token after the brace has ID 38, the following
                     // tokens in lexical state 7 are concatenated, stopping before ID 41. If none
                     // qualify, the text stays empty.
-                    if (tokens[k].ID == 38)
+                    if (k < tokens.Count && tokens[k].ID == 38)
                     {
                         node.CollapsedText = "";
                         k++;

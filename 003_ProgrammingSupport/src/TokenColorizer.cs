@@ -789,7 +789,7 @@ namespace ProgrammingSupport
     private bool MatchKeyWord(TokenStream tokenStream)
     {
         int nTokenID=LookAhead(tokenStream, 0);
-        if(!IsKeywordToken(nTokenID)) 
+        if(nTokenID == -1 || !IsKeywordToken(nTokenID)) 
             return false;
 
         

@@ -63,7 +63,7 @@ namespace ProgrammingSupport {
             // Does nothing while no info tip is visible; the tag is then expected to hold the
             // innermost InfoTipContext.
             if (context.SyntaxEditor.IntelliPrompt.InfoTip.Visible) {
-                InfoTipContext curCtx= (InfoTipContext)context.SyntaxEditor.IntelliPrompt.InfoTip.Tag;       
+                InfoTipContext curCtx= context.SyntaxEditor.IntelliPrompt.InfoTip.Tag as InfoTipContext;       
                 int caretOffset = context.SyntaxEditor.Caret.Offset;
                 bool ctxPopped= false;
 
