@@ -172,7 +172,8 @@ namespace ProgrammingSupport
 			buttonRect.Inflate(-4, -4);
 			// The swatch is square and sized from the inset height, 13 by 13 for a height of 21.
 			buttonRect.Width = buttonRect.Height;
-			g.FillRectangle(new SolidBrush(color), buttonRect);
+			using (SolidBrush brush = new SolidBrush(color))
+				g.FillRectangle(brush, buttonRect);
 			g.DrawRectangle(SystemPens.ControlText, buttonRect.Left, buttonRect.Top, buttonRect.Width - 1, buttonRect.Height - 1);
 
 			// Colors are shown as "R, G, B" unless they are Color.Empty or a named color;
@@ -191,6 +192,7 @@ namespace ProgrammingSupport
 									   ClientRectangle.Width - buttonRect.Right - 20, 
 									   ClientRectangle.Height);
 			g.DrawString(text, Font, Focused ? SystemBrushes.HighlightText : SystemBrushes.ControlText, buttonRect, format);
+			format.Dispose();
 		}
 
 		/// <summary>

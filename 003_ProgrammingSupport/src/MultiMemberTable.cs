@@ -72,9 +72,10 @@ namespace ProgrammingSupport
 			// iterate over the tables collecting the elements
 			for (int i = m_arrayMemberTable.Length-2; i >= 0; i--)
 			{
-				// Before table i adds its items, entries that share a name with table i+1 are
+				// Before table i adds its items, entries that share a name with any later table are
 				// removed, so the earlier table's item is kept.
-				m_arrayMemberTable[i].removeAlreadyOccuringDuplicates(cs, m_arrayMemberTable[i+1],list);
+				for (int j = i+1; j < m_arrayMemberTable.Length; j++)
+					m_arrayMemberTable[i].removeAlreadyOccuringDuplicates(cs, m_arrayMemberTable[j],list);
 				m_arrayMemberTable[i].appendAutoCompleteList(cs, list);
 			}
 		}

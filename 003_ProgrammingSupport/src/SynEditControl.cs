@@ -553,6 +553,7 @@ namespace ProgrammingSupport {
                         e.Graphics.DrawString(value, e.Font, brush, e.DisplayLineBounds.Left + m_arrayProfilerColumnOffset[columnNr], e.DisplayLineBounds.Top, strFormat);
                         columnNr ++;
                     }
+                    strFormat.Dispose();
                 }
             }
             Pen pen = new Pen(e.ForeColor);
@@ -566,6 +567,7 @@ namespace ProgrammingSupport {
             if(e.IsLastDisplayLineForDocumentLine && e.DocumentLineIndex == syntaxEditor.Document.Lines.Count - 1) {
                 e.Graphics.DrawLine(pen, e.DisplayLineBounds.Left, e.DisplayLineBounds.Bottom - 1, e.DisplayLineBounds.Right, e.DisplayLineBounds.Bottom - 1);
             }
+            pen.Dispose();
         }
 
         /// <summary>
@@ -2579,6 +2581,7 @@ namespace ProgrammingSupport {
                 m_arrayProfilerColumnOffset[i] = (int)(sum);
                 sum ++;
             }
+            grfx.Dispose();
 
             // The caller should use the returned width as ProfilerMarginWidth, so all columns fit.
             width = (int)(sum);

@@ -97,10 +97,12 @@ public class SynEditControlManagerImpl : SyntaxSupport
 					System.Drawing.Image img = new System.Drawing.Bitmap(imgSize.Width, imgSize.Height);
 					System.Drawing.Graphics gfx = System.Drawing.Graphics.FromImage(img);
 					gfx.DrawImage(tokensBitmap, 0, 0, rect, srcGraphicsUnit);
+					gfx.Dispose();
 
 					m_imgListIdentifierTypes.Images.Add(img);
 				}
 			}
+			tokensBitmap.Dispose();
 		}
 		catch(System.Exception e)
 		{
@@ -137,7 +139,11 @@ public class SynEditControlManagerImpl : SyntaxSupport
 			{
 				System.Version tmpVersion;
 
-				tmpVersion = new System.Version( arrayFiles[i].Name.Substring( m_strConfigFilename.Length+1,  arrayFiles[i].Name.Length - m_strConfigFilename.Length - 2 - m_strConfigFilenameExt.Length ) );
+				// A file whose middle part is no version, such as a renamed copy, is passed over.
+				if( !System.Version.TryParse( arrayFiles[i].Name.Substring( m_strConfigFilename.Length+1,  arrayFiles[i].Name.Length - m_strConfigFilename.Length - 2 - m_strConfigFilenameExt.Length ), out tmpVersion ) )
+				{
+					continue;
+				}
 
 				if( ( tmpVersion <= currentVersion ) && ( tmpVersion > bestVersion) )
 				{
