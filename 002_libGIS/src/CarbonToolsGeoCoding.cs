@@ -110,7 +110,6 @@ namespace libGIS
 	        {
 	            _Latitude = System.Double.NaN;
 	            _Longitude = System.Double.NaN;
-	            OnGeocodingError(System.EventArgs.Empty);
 	            CarbonTools.MessagesLog.Add("Error geocoding address (Exception = " + ex.Message + ").");
 	            _ErrorMessage = ex.Message;
 	            return false;
@@ -210,14 +209,16 @@ namespace libGIS
 			{
 				if (alt_exception.Status == WebExceptionStatus.ProtocolError)
 				{
-					HttpWebResponse errorResp = (HttpWebResponse)alt_exception.Response;
-					if (errorResp != null)
+					using (HttpWebResponse errorResp = (HttpWebResponse)alt_exception.Response)
 					{
-						throw new WebException(string.Format("HTTP Error {0}, {1}", (int)errorResp.StatusCode, errorResp.StatusDescription), alt_exception);
-					}
-					else
-					{
-						throw new WebException(string.Format("{0}", alt_exception.Message), alt_exception);
+						if (errorResp != null)
+						{
+							throw new WebException(string.Format("HTTP Error {0}, {1}", (int)errorResp.StatusCode, errorResp.StatusDescription), alt_exception);
+						}
+						else
+						{
+							throw new WebException(string.Format("{0}", alt_exception.Message), alt_exception);
+						}
 					}
 				}
 				else

@@ -152,6 +152,10 @@ namespace Tests.LibGIS
             Assert.Equal(1, map.GeoFindCoordinatesUri("Atlantis", ref latitude, ref longitude, "", Server.TrimEnd('/')));
             Assert.Equal(0, latitude);
             Assert.Equal(0, longitude);
+            map.ClearAllErrors();
+            Assert.Equal(1, map.GeoFindCoordinatesUri("Shelbyville", ref latitude, ref longitude, "", "http://127.0.0.1:1"));
+            Assert.StartsWith("Error geocoding address", Message(map, 0, false));
+            Assert.Equal(3, Errors(map));
         }
     }
 }
