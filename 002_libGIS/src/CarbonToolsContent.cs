@@ -150,8 +150,8 @@ namespace libGIS
             if (this.IsWebSource())
                 this.m_Map.NumberOfPendingRequests++;
 
-            // A failed start is marked up to date so GetData does not retry it on every call, and
-            // the pending count taken above is given back.
+            // A failed start is marked up to date and no longer retrieving so GetData does not retry
+            // it on every call, and the pending count taken above is given back.
             try
             {
                 // Set before RetrieveData so a handler event raised during the call already sees
@@ -166,6 +166,7 @@ namespace libGIS
             {
                 MessagesLog.Add(e.Message);
                 this.IsUpToDate = true;
+                this.IsBeingRetrieved = false;
                 if (this.IsWebSource())
                     this.m_Map.NumberOfPendingRequests--;
             }
@@ -173,6 +174,7 @@ namespace libGIS
             {
                 MessagesLog.Add("Error retrieving data from " + SourceName());
                 this.IsUpToDate = true;
+                this.IsBeingRetrieved = false;
                 if (this.IsWebSource())
                     this.m_Map.NumberOfPendingRequests--;
             }

@@ -283,8 +283,7 @@ namespace libGIS
 		{
 			if(m_SourceWFS.Address == null)
 			{
-				CarbonTools.MessagesLog.Add("Invalid URL specified for " + Source.Name);
-				return;
+				throw new CarbonTools.CarbonToolsException("Invalid URL specified for " + Source.Name, null);
 			}
 			
 			// Restricts the request to the GEOMETRY property, and the response is read without

@@ -304,8 +304,7 @@ namespace libGIS
         public override void RetrieveData()
         {
             if (m_SourceWMS.Address == null) {
-                MessagesLog.Add("Invalid URL specified for " + Source.Name);
-                return;
+                throw new CarbonToolsException("Invalid URL specified for " + Source.Name, null);
             }
             try {
                 if (m_SourceWMS.Layers.Count == 0) {

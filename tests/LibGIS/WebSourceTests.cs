@@ -63,6 +63,15 @@ namespace Tests.LibGIS
             map.SetVersion("web", "1.2.5");
             Print(map);
             Assert.Equal("  WMS version 1.2.5 is not supported", Message(map, 0, true));
+
+            // An address without http:// is not taken: each print logs it once and waits for no request.
+            map = new GISMap();
+            map.ClearAllErrors();
+            MapFiles.Add(map, "web", WMS, "127.0.0.1/wms", "water");
+            Print(map);
+            Print(map);
+            Assert.Equal(1, Errors(map));
+            Assert.Equal("Invalid URL specified for web", Message(map, 0, false));
         }
 
         [Fact]
