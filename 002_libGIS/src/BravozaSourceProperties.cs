@@ -112,14 +112,14 @@ namespace libGIS
         }
         public override int GetHashCode()
         {
-            // The hash includes Version, though == ignores it, so objects that compare equal can
-            // hash differently. A null string throws here.
-            return m_Mode.GetHashCode() ^ m_Source.GetHashCode() ^ m_Proxy.GetHashCode() ^ m_Username.GetHashCode() ^ m_Password.GetHashCode() ^ m_Version.GetHashCode();
+            // Hashes the fields == compares; a string never set hashes as empty.
+            return m_Mode.GetHashCode() ^ (m_Source ?? "").GetHashCode() ^ (m_Proxy ?? "").GetHashCode() ^ (m_Username ?? "").GetHashCode() ^ (m_Password ?? "").GetHashCode();
         }
         public static bool operator ==(BravozaSourceProperties props1, BravozaSourceProperties props2)
         {
-            // Reads the fields of both arguments, so a null on either side throws a
-            // NullReferenceException.
+            // Two nulls are equal, a null and an instance are not.
+            if ((object)props1 == null || (object)props2 == null)
+                return (object)props1 == (object)props2;
             return props1.m_Mode == props2.m_Mode && props1.m_Source == props2.m_Source && props1.m_Proxy == props2.m_Proxy && props1.m_Username == props2.m_Username && props1.m_Password == props2.m_Password;
         }
         public static bool operator !=(BravozaSourceProperties props1, BravozaSourceProperties props2)

@@ -82,6 +82,15 @@ namespace Tests.LibGIS
         }
 
         [Fact]
+        public void SourcePropertiesCompareWithNullAndHashAsTheyCompare()
+        {
+            BravozaSourceProperties plain = new BravozaSourceProperties(), versioned = new BravozaSourceProperties();
+            versioned.Version = "1.3.0";
+            Assert.True(plain == versioned && plain != null && !(null == plain) && !plain.Equals(null));
+            Assert.Equal(plain.GetHashCode(), versioned.GetHashCode());
+        }
+
+        [Fact]
         public void LayerStylesChangeWhatIsDrawn()
         {
             GISMap map = new GISMap();
