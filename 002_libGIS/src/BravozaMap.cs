@@ -559,8 +559,14 @@ namespace libGIS
             // When every image is stale, for example while requests are pending, the last good
             // cached image is shown instead of a blank one.
             if (allImagesOutOfDate && m_Bitmap != null)
+            {
+                image.Dispose();
                 image = m_Bitmap;
+            }
             gDevice.DrawImage(image, rctX0, rctY0, rctX1 - rctX0, rctY1 - rctY0);
+            // The cached bitmap stays for later paints; a fresh one is done with.
+            if (image != m_Bitmap)
+                image.Dispose();
             if (!imageUpToDate  && m_Map.NumberOfPendingRequests > 0)
             {
                 // draw 'Retrieving Data from  Server...' message
@@ -573,7 +579,9 @@ namespace libGIS
                 gDevice.DrawString(message, sf, messageBrush, 11, 10);
                 gDevice.DrawString(message, sf, messageBrush, 10, 9);
                 gDevice.DrawString(message, sf, messageBrush, 10, 11);
-                gDevice.DrawString(message, sf, (Brush)(new SolidBrush(Color.Black)), 10, 10);
+                gDevice.DrawString(message, sf, Brushes.Black, 10, 10);
+                messageBrush.Dispose();
+                sf.Dispose();
             }
             // m_ShowWarning is set once a logged message has been read via GetErrorMessage, and
             // Rebuild clears it.
@@ -581,7 +589,9 @@ namespace libGIS
             {
                 Icon warning = new Icon(SystemIcons.Warning, 40, 40);
                 gDevice.DrawIcon(warning, new Rectangle(11, 11, 15,15));
+                warning.Dispose();
             }
+            gDevice.Dispose();
         }
 
         public void Print(string filename, double gisX0, double gisY0, double gisX1, double gisY1, int rctX0, int rctY0, int rctX1, int rctY1, int width, int height)

@@ -154,6 +154,8 @@ namespace libGIS
             } catch {
                 MessagesLog.Add("Error rendering data from " + SourceName());
                 return false;
+            } finally {
+                graphics.Dispose();
             }
             return !IsBeingRetrieved;
         }

@@ -84,7 +84,9 @@ namespace libGIS
         public override void RetrieveData()
         {
             try {
-                m_Image = System.Drawing.Image.FromFile(m_Filename);
+                Image image = System.Drawing.Image.FromFile(m_Filename);
+                Dispose(true);
+                m_Image = image;
             } catch {
                 MessagesLog.Add("Error retrieving data from " + SourceName());
                 IsUpToDate = true;

@@ -2,6 +2,7 @@
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Runtime.CompilerServices;
 using CarbonTools;
 
 namespace libGIS
@@ -38,7 +39,8 @@ namespace libGIS
         public double ImageGisX1 { get { return this.m_ImageGisX1; } set { this.m_ImageGisX1 = value; } }
         public double ImageGisY1 { get { return this.m_ImageGisY1; } set { this.m_ImageGisY1 = value; } }
 
-        // Render on map image
+        // Render on map image; the image is not replaced while it is drawn
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override Boolean Draw(Bitmap bitmap, Int32 rctX0, Int32 rctY0, Int32 rctX1, Int32 rctY1, Int32 width, Int32 height)
         {
             Image imageContent = this.Image();
@@ -72,6 +74,10 @@ namespace libGIS
             {
                 MessagesLog.Add("Error rendering map from " + SourceName());
                 return false;
+            }
+            finally
+            {
+                graphics.Dispose();
             }
 
             // True only when no retrieval is running, so callers keep redrawing while data still

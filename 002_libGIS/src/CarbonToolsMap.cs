@@ -420,16 +420,18 @@ namespace libGIS
             // The bitmap matches the rectangle's size, and each content draws at origin (0, 0)
             // into it. A rectangle with zero or negative width or height makes the Bitmap
             // constructor throw.
-            System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(rctX1 - rctX0, rctY1 - rctY0);
-            for (int i = 0; i < m_Contents.Count; i++)
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(rctX1 - rctX0, rctY1 - rctY0))
             {
-                if (m_Contents[i].IsVisible())
+                for (int i = 0; i < m_Contents.Count; i++)
                 {
-                    m_Contents[i].Draw(bitmap, 0, 0, rctX1 - rctX0, rctY1 - rctY0, width, height);
+                    if (m_Contents[i].IsVisible())
+                    {
+                        m_Contents[i].Draw(bitmap, 0, 0, rctX1 - rctX0, rctY1 - rctY0, width, height);
+                    }
                 }
+                // Bitmap.Save with only a file name writes PNG when no format is given.
+                bitmap.Save(filename);
             }
-            // Bitmap.Save with only a file name writes PNG when no format is given.
-            bitmap.Save(filename);
         }
 
         public void SetSource(int sourceIndex, string source)

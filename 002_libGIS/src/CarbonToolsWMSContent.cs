@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Net;
+using System.Runtime.CompilerServices;
 
 using CarbonTools;
 using CarbonTools.Content;
@@ -78,6 +79,7 @@ namespace libGIS
         /// set. Each path decrements the pending-request count once, so the map's counter stays
         /// balanced.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public void OnOperationDone(object sender, EventArgs e)
         {
             IsUpToDate = true;
@@ -86,6 +88,7 @@ namespace libGIS
             // The previous image is kept when the server returned no data.
             if (m_HandlerWMS.Data != null && m_HandlerWMS.Data.HasData()) {
                 DataRaster data = m_HandlerWMS.Data as DataRaster;
+                if (m_Image != null) m_Image.Dispose();
                 m_Image = data.Map.Clone() as Image;
             }
             // The image extent is taken from the request box, so the image is drawn where it was
@@ -308,7 +311,10 @@ namespace libGIS
             }
             try {
                 if (m_SourceWMS.Layers.Count == 0) {
+                    // The last answer's data goes too, else completion would take its image again.
+                    if (m_Image != null) m_Image.Dispose();
                     m_Image = null;
+                    if (m_HandlerWMS.Data != null) m_HandlerWMS.Data.ClearData();
                     OnOperationDone(null, null);
                 } else {
                     m_HandlerWMS.GetMap();
