@@ -41,14 +41,14 @@ namespace libGIS
 
         /// <summary>
         /// Returns the text inside the last pair of parentheses, e.g. "Roads (osm_roads)" gives
-        /// "osm_roads". A name with no parentheses comes back unchanged; a name with only one of
-        /// the two characters makes Substring throw.
+        /// "osm_roads". A name without an opening parenthesis followed by a closing one comes back
+        /// unchanged.
         /// </summary>
         public String GetServerLayerName(String layerName)
         {
             Int32 end = layerName.LastIndexOf(')');
             Int32 start = layerName.LastIndexOf('(');
-            if (end == -1 && start == -1)
+            if (start == -1 || end < start)
                 return layerName;
             else
                 return layerName.Substring(start + 1, end - start - 1);

@@ -130,8 +130,7 @@ namespace libGIS
 		}
 		
 		/// <summary>
-		/// Only a backslash splits the path here, so a source written with forward slashes is
-		/// compared as a whole file name. Without a backslash, the stored path is not compared.
+		/// Splits the path as SetSource does. Without a separator, the stored path is not compared.
 		/// </summary>
 		public override bool IsSource(string source)
 		{
@@ -141,6 +140,10 @@ namespace libGIS
 			}
 		    int index;
 			index = source.LastIndexOf('\\');
+			if(index == -1)
+			{
+				index = source.LastIndexOf('/');
+			}
 			string fileName;
 			string filePath;
 			if(index == -1)

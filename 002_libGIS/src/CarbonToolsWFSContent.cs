@@ -166,7 +166,7 @@ namespace libGIS
 				return;
 			}
 			// An empty string means no proxy. The proxy is cleared only when it currently routes
-			// the address somewhere else.
+			// the address somewhere else, or when no address is set yet.
 			if(proxy.Length > 0)
 			{
 				try
@@ -180,7 +180,7 @@ namespace libGIS
 				}
 				IsUpToDate = false;
 			}
-			else if(m_SourceWFS.Proxy != null && m_SourceWFS.Proxy.GetProxy(m_SourceWFS.Address) != m_SourceWFS.Address)
+			else if(m_SourceWFS.Proxy != null && (m_SourceWFS.Address == null || m_SourceWFS.Proxy.GetProxy(m_SourceWFS.Address) != m_SourceWFS.Address))
 			{
 				m_SourceWFS.Proxy = null;
 				IsUpToDate = false;

@@ -171,7 +171,7 @@ namespace libGIS
 
         /// <summary>
         /// A null proxy is ignored. An empty string removes a proxy only when one is actually
-        /// routing this address (GetProxy returns a different URI).
+        /// routing this address (GetProxy returns a different URI) or no address is set yet.
         /// </summary>
         public override void SetProxy(string proxy)
         {
@@ -186,7 +186,7 @@ namespace libGIS
                     return;
                 }
                 IsUpToDate = false;
-            } else if (m_SourceWMS.Proxy != null && (m_SourceWMS.Proxy.GetProxy(m_SourceWMS.Address) != m_SourceWMS.Address)) {
+            } else if (m_SourceWMS.Proxy != null && (m_SourceWMS.Address == null || m_SourceWMS.Proxy.GetProxy(m_SourceWMS.Address) != m_SourceWMS.Address)) {
                 m_SourceWMS.Proxy = null;
                 IsUpToDate = false;
             }
