@@ -199,11 +199,13 @@ namespace libGIS
 			 {
 				 CarbonTools.MessagesLog.Add(ex.Message);
 				 IsUpToDate = true;
+				 IsBeingRetrieved = false;
 			 }
 			catch
 			{
 				string msg = "Error retrieving data from " + this.SourceName();
 				IsUpToDate = true;
+				IsBeingRetrieved = false;
 				CarbonTools.MessagesLog.Add(msg);
 			}
 		}

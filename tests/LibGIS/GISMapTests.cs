@@ -120,14 +120,15 @@ namespace Tests.LibGIS
             Add(map, "places", GML, Places + ".gone", "points");
             Add(map, "image", FILE, Green + ".gone", "background");
             map.SetImageCoordinates("image", -20, -20, -10, -10);
+            Add(map, "broken", ESRI, Broken, "unread");
             Print(map);
-            Assert.Equal(3, Errors(map));
+            Assert.Equal(4, Errors(map));
             Assert.Equal("File not found (" + Shapes + ".gone.shp)", Message(map, 0, false));
             Assert.Equal("Error retrieving data from " + Places + ".gone", Message(map, 1, false));
             Assert.Equal("  Error retrieving data from " + Green + ".gone", Message(map, 2, true));
-            Assert.Equal("", Message(map, 3, false));
+            Assert.Equal("", Message(map, 4, false));
             Print(map);
-            Assert.Equal(3, Errors(map));
+            Assert.Equal(4, Errors(map));
             map.ClearAllErrors();
             Assert.Equal(0, Errors(map));
         }

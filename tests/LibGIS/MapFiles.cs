@@ -13,8 +13,8 @@ using Point = System.Drawing.Point;
 namespace Tests.LibGIS
 {
     // The data the maps show, made once: a shape file with the square (0,0)-(10,10), a GML file with a point at
-    // (10,-10) (GML2 coordinates) and a line from (-15,15) to (-5,15) (GML3 posList), and images. Maps are printed
-    // for the box (-20,-20)-(20,20) at 200 x 200 pixels, 5 pixels a unit, y up.
+    // (10,-10) (GML2 coordinates) and a line from (-15,15) to (-5,15) (GML3 posList), images, and a shape file whose
+    // .shp does not read. Maps are printed for the box (-20,-20)-(20,20) at 200 x 200 pixels, 5 pixels a unit, y up.
     static class MapFiles
     {
         public static readonly string Folder = Path.Combine(Path.GetTempPath(), "libgis-tests-" + Guid.NewGuid().ToString("N"));
@@ -22,6 +22,7 @@ namespace Tests.LibGIS
         public static readonly string Places = Path.Combine(Folder, "places.gml");
         public static readonly string Green = Path.Combine(Folder, "green.png");
         public static readonly string HalfGreen = Path.Combine(Folder, "halfgreen.png");
+        public static readonly string Broken = Path.Combine(Folder, "broken.shp");
 
         public const int ESRI = 4, GML = 3, FILE = 5;
 
@@ -36,6 +37,9 @@ namespace Tests.LibGIS
                 "<gml:featureMember><app:road><app:on><gml:LineString><gml:posList>-15 15 -5 15</gml:posList></gml:LineString></app:on></app:road></gml:featureMember>" +
                 "</wfs:FeatureCollection>");
             Image(Green, Color.FromArgb(255, 0, 160, 0));
+            File.WriteAllText(Broken, "not a shape file");
+            foreach (string part in new[] { ".dbf", ".shx" })
+                File.Copy(Path.ChangeExtension(Shapes, part), Path.ChangeExtension(Broken, part));
             Image(HalfGreen, Color.FromArgb(128, 0, 160, 0));
         }
 
