@@ -777,7 +777,7 @@ namespace GalraTia
                 } // if
                 if (!found)
                 {
-                  return "Illegal set-identifier after '%A' in format string at position "+i+": near '"+formatString.Substring(i)+"'";
+                  return "Illegal set-identifier after '%A' in format string at position "+i+": near '"+formatString.Substring(Math.Min(i,nc))+"'";
                 } // if
                 i--; // back onto the set name's closing '|': the for loop's increment steps past it
               }

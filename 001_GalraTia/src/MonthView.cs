@@ -261,6 +261,8 @@ namespace GalraTia
                 DateTime mindate;
                 if (Variant.ToDateTime(m_MinDate.get_Value(0), out mindate))
                 {
+                    // A first date after the old last date would be refused; the last date is set below.
+                    if (mindate.Date > m_MonthCalendar.MaxDate) m_MonthCalendar.MaxDate = mindate.Date;
                     m_MonthCalendar.MinDate = mindate.Date;
                 }
                 else

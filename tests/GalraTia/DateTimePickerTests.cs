@@ -70,6 +70,7 @@ namespace Tests.GalraTia
         [InlineData("%sx", "After '%s', one of the characters \"d m h y H M S\" is expected. Position 2: near 'x'")]
         [InlineData("%Am|AllMonths|%Aw|AllWeekdays|%Am|AllAbbrMonths|", "Only 1 instance of specifier '%Am' allowed in format string")]
         [InlineData("%Aw|Days|", "Illegal set-identifier after '%A' in format string at position 3: near '|Days|'")]
+        [InlineData("%d-%A", "Illegal set-identifier after '%A' in format string at position 6: near ''")]
         public void CustomFormatValidator(string format, string message)
         {
             var picker = new ControlFixture<global::GalraTia.DateTimePicker>("Use predefined date/time format", "No", "Custom date/time format", format);

@@ -27,6 +27,12 @@ namespace Tests.GalraTia
             calendar.SelectionRange = new SelectionRange(new DateTime(2024, 5, 10), new DateTime(2024, 5, 11));
             view.Invoke("OnDateSelected", calendar, new DateRangeEventArgs(calendar.SelectionStart, calendar.SelectionEnd));
             Assert.Equal(new[] { "Begin date = 2024-05-10 00:00:00", "End date = 2024-05-11 00:00:00", "Run On change: Book" }, view.Reports);
+
+            // The allowed dates move past the old ones.
+            view.Set("First date allowed", new DateTime(2024, 6, 1), "Last date allowed", new DateTime(2024, 6, 30), "Begin date", new DateTime(2024, 6, 3), "End date", new DateTime(2024, 6, 5));
+            view.Refresh();
+            Assert.Equal(new[] { new DateTime(2024, 6, 3), new DateTime(2024, 6, 5), new DateTime(2024, 6, 1), new DateTime(2024, 6, 30) },
+                new[] { calendar.SelectionStart, calendar.SelectionEnd, calendar.MinDate, calendar.MaxDate });
         }
 
         [Fact]
