@@ -356,13 +356,13 @@ namespace libGIS
 
         /// <summary>
         /// This call triggers GetCapabilities itself. A failed fetch leaves Data without a
-        /// capabilities result, and then this throws.
+        /// capabilities result, and then this gives 0.
         /// </summary>
         public override int LayerCount()
         {
             GetCapabilities();
             DataOGCCapabilities data = m_HandlerCapabilities.Data as DataOGCCapabilities;
-            return data.LayerItems.Count;
+            return data == null ? 0 : data.LayerItems.Count;
         }
 
         /// <summary>
@@ -374,7 +374,7 @@ namespace libGIS
         {
             GetCapabilities();
             DataOGCCapabilities data = m_HandlerCapabilities.Data as DataOGCCapabilities;
-            if (index < 0 || index >= data.LayerItems.Count) return;
+            if (data == null || index < 0 || index >= data.LayerItems.Count) return;
             LayerItem item = data.LayerItems[index];
             string lbl = item.Title;
             string svr = item.Name;

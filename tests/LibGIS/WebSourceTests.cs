@@ -148,6 +148,12 @@ namespace Tests.LibGIS
             map.GetLayerExternalName("wfs", 0, ref name);
             Assert.Equal(3, count);
             Assert.Equal("Lakes (water)", name);
+            // A service address that is not taken lists no layers.
+            map.AddGISSourceForWizard("other", WMS, "127.0.0.1/wms", "1.1.1", "", "", "");
+            map.GetLayerCount("other", ref count);
+            map.GetLayerExternalName("other", 0, ref name);
+            Assert.Equal(0, count);
+            Assert.Equal("Lakes (water)", name);
         }
 
         [Fact]
