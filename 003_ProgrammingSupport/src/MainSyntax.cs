@@ -380,9 +380,10 @@ namespace ProgrammingSupport
 				return strName + " ...";
 			}
 			// The terminator must sit at the same nesting depth as the first token, so a nested
-			// "do" or "then" does not end the scan early.
+			// "do" or "then" does not end the scan early. A node that ends the text ends the scan
+			// at the last token.
 			int iIndent = tokens[iEndToken].NestingDepth;
-			while (!((iEndToken > tokenEndbase) 
+			while (!((iEndToken > tokenEndbase) || iEndToken >= tokens.Count
 						|| (tokens[iEndToken].NestingDepth == iIndent
 						&& tokens[iEndToken].ID == tokenEndType 
 						&& tokens.Document.GetTokenText(tokens[iEndToken]) == tokenEndName)))

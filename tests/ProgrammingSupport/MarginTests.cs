@@ -218,6 +218,9 @@ namespace Tests.ProgrammingSupport
             Assert.Equal(new[] { "/*...*/", "for (i) ", " checks", "while i < 3 ", "repeat...", "switch...", "block...",
                 "if " + new string('a', 70) + "..." }, texts);
             Assert.Equal("if x > 1 ", root[1][0].CollapsedText);
+            // A block without its "do" that ends the text.
+            control.Contents = "while x < 3 endwhile";
+            Assert.Equal("while ", Editor.Inner(control).Document.Outlining.RootNode[0].CollapsedText);
             Editor.Close(control);
         }
 
