@@ -141,9 +141,9 @@ namespace libGIS
 	        const string ns = "";
 	        // The coordinates come from the first "place" element in no namespace. A response with
 	        // no results has none.
-	        var nsFound = nav.MoveToFollowing("place", ns);
+	        var placeFound = nav.MoveToFollowing("place", ns);
 
-	        if (!nsFound)
+	        if (!placeFound)
 	        {
 	            _ErrorMessage = "The server cannot find this address. Please check the address format (see the documentation for details).";
 	            return false;

@@ -235,17 +235,17 @@ namespace libGIS
             }
             // The source object is created before the type is checked, but it is only returned for
             // the WMS and WFS cases.
-            BravozaSource cgisource = new BravozaSource(m_Map, sourcename, type);
+            BravozaSource wizardSource = new BravozaSource(m_Map, sourcename, type);
             switch (type)
             {
                 case CarbonToolsModes.CARBONTOOLS_MODE_WMS:
                     {
-                        m_WizardContent = new CarbonToolsWMSContent(this, cgisource, m_Map.CRS);
+                        m_WizardContent = new CarbonToolsWMSContent(this, wizardSource, m_Map.CRS);
                         break;
                     }
                 case CarbonToolsModes.CARBONTOOLS_MODE_WFS:
                     {
-                        m_WizardContent = new CarbonToolsWFSContent(this, cgisource, m_Map.CRS);
+                        m_WizardContent = new CarbonToolsWFSContent(this, wizardSource, m_Map.CRS);
                         break;
                     }
                 // These modes cannot list layers through the wizard. Null is returned before the
@@ -264,7 +264,7 @@ namespace libGIS
             m_WizardContent.SetVersion(version);
             m_WizardContent.SetProxy(proxy);
             m_WizardContent.SetAuthentication(username, password);
-            return cgisource;
+            return wizardSource;
         }
         public void AddNewLayer(int sourceIndex, string layerName)
         {
@@ -294,11 +294,11 @@ namespace libGIS
         /// Forwarded to each content only. The ImageWidth and ImageHeight properties are not
         /// updated here.
         /// </summary>
-        public void SetImageSize(int width, int heigth)
+        public void SetImageSize(int width, int height)
         {
             for (int i = 0; i < m_Contents.Count; i++)
             {
-                m_Contents[i].SetImageSize(width, heigth);
+                m_Contents[i].SetImageSize(width, height);
             }
         }
 

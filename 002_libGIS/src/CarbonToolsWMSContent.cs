@@ -118,12 +118,12 @@ namespace libGIS
         {
             if (oldLayer == null || newLayer == null) return;
             int count = m_SourceWMS.Layers.Count;
-            string oltServerLayerName = GetServerLayerName(oldLayer);
+            string oldServerLayerName = GetServerLayerName(oldLayer);
             string newServerLayerName = GetServerLayerName(newLayer);
             for (int i = 0; i < count; ++i) {
                 WMSLayerType layer = m_SourceWMS.Layers[i];
                 if (layer == null) continue;
-                if (String.Equals(layer.Name, oltServerLayerName, StringComparison.CurrentCultureIgnoreCase)) {
+                if (String.Equals(layer.Name, oldServerLayerName, StringComparison.CurrentCultureIgnoreCase)) {
                     layer.Name = newServerLayerName;
                     IsUpToDate = false;
                     return;
