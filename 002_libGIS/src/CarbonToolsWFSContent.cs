@@ -388,7 +388,7 @@ namespace libGIS
 				return;
 			}
 			
-            CarbonTools.Content.OGC.Capabilities.LayerItem layerInfo = (CarbonTools.Content.OGC.Capabilities.LayerItem)m_DataCapabilities.LayerItems[index];
+            CarbonTools.Content.OGC.Capabilities.LayerItem layerInfo = m_DataCapabilities.LayerItems[index];
 			string layerTitle = layerInfo.Title;
 			string layerName = layerInfo.Name;
 			if(layerName.Length == 0)
