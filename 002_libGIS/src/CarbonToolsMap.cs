@@ -369,14 +369,14 @@ namespace libGIS
             {
                 // Ticks are 100 ns units, so dividing by 10000 gives milliseconds; the limit of
                 // 20000 below is therefore about 20 seconds.
-                long startTicks = DateTime.Now.Ticks / 10000;
+                long startTicks = DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
                 // Waits for the pending request count to drop to zero, checking every 200 ms.
                 // After about 20 seconds it returns even if requests are still outstanding, so
                 // callers cannot assume all data has arrived.
                 while (m_NumberOfPendingRequests > 0)
                 {
                     System.Threading.Thread.Sleep(200);
-                    if (((DateTime.Now.Ticks / 10000) - startTicks) > 20000)
+                    if (((DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) - startTicks) > 20000)
                     {
                         break;
                     }

@@ -979,7 +979,7 @@ namespace libGIS
         {
             // 64 is the hard upper bound. An out-of-range value is ignored without logging
             // anything here, so the returned count does not reveal it.
-            if (pointStyle >= 0 && pointStyle < 64)
+            if (pointStyle >= 0 && pointStyle < (int)PointStyles.POINTSTYLE_MAX)
             {
                 // Enum.ToObject does not check that the value is defined. A value inside the range
                 // that has no PointStyles member reaches FeatureStyle.SetPointStyle, which leaves
