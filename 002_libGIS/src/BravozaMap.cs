@@ -250,8 +250,7 @@ namespace libGIS
         }
         public BravozaSource AddNewSourceForWizard(string sourcename, CarbonToolsModes type, string source, string version, string proxy, string username, string password)
         {
-            BravozaSource bravozaSource = m_Map.AddNewSourceForWizard(sourcename, type, source, version, proxy, username, password);
-            return bravozaSource;
+            return m_Map.AddNewSourceForWizard(sourcename, type, source, version, proxy, username, password);
         }
         public bool ExistsLayer(string layername)
         {

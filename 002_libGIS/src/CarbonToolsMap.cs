@@ -166,44 +166,37 @@ namespace libGIS
             {
                 case CarbonToolsModes.CARBONTOOLS_MODE_WMS:
                     {
-                        CarbonToolsWMSContent content = new CarbonToolsWMSContent(this, source, m_Map.CRS);
-                        m_Contents.Add(content);
+                        m_Contents.Add(new CarbonToolsWMSContent(this, source, m_Map.CRS));
                     }
                     break;
                 case CarbonToolsModes.CARBONTOOLS_MODE_WFS:
                     {
-                        CarbonToolsWFSContent content = new CarbonToolsWFSContent(this, source, m_Map.CRS);
-                        m_Contents.Add(content);
+                        m_Contents.Add(new CarbonToolsWFSContent(this, source, m_Map.CRS));
                     }
                     break;
                 case CarbonToolsModes.CARBONTOOLS_MODE_GML:
                     {
-                        CarbonToolsGMLContent content = new CarbonToolsGMLContent(this, source, m_Map.CRS);
-                        m_Contents.Add(content);
+                        m_Contents.Add(new CarbonToolsGMLContent(this, source, m_Map.CRS));
                     }
                     break;
                 case CarbonToolsModes.CARBONTOOLS_MODE_ESRI:
                     {
-                        CarbonToolsESRIContent content = new CarbonToolsESRIContent(this, source, m_Map.CRS);
-                        m_Contents.Add(content);
+                        m_Contents.Add(new CarbonToolsESRIContent(this, source, m_Map.CRS));
                     }
                     break;
                 case CarbonToolsModes.CARBONTOOLS_MODE_FILE:
                     {
-                        CarbonToolsFileContent content = new CarbonToolsFileContent(this, source, m_Map.CRS);
-                        m_Contents.Add(content);
+                        m_Contents.Add(new CarbonToolsFileContent(this, source, m_Map.CRS));
                     }
                     break;
                 case CarbonToolsModes.CARBONTOOLS_MODE_VIRTUALEARTH:
                     {
-                        CarbonToolsVirtualEarthContent content = new CarbonToolsVirtualEarthContent(this, source, m_Map.CRS);
-                        m_Contents.Add(content);
+                        m_Contents.Add(new CarbonToolsVirtualEarthContent(this, source, m_Map.CRS));
                     }
                     break;
                 case CarbonToolsModes.CARBONTOOLS_MODE_OPENSTREET:
                     {
-                        CarbonToolsOpenStreetContent content = new CarbonToolsOpenStreetContent(this, source, m_Map.CRS);
-                        m_Contents.Add(content);
+                        m_Contents.Add(new CarbonToolsOpenStreetContent(this, source, m_Map.CRS));
                     }
                     break;
             }

@@ -179,8 +179,7 @@ namespace libGIS
             this.m_HandlerOpenStreet.Abort();
 
             // Determine the best ZoomLevel for this BoundingBox
-            Int32 zoomLevel = GetBestZoomLevel();
-            this.m_SourceOpenStreet.ZoomLevel = zoomLevel;
+            this.m_SourceOpenStreet.ZoomLevel = GetBestZoomLevel();
             this.m_AllDataReceived = false;
             this.m_ProgressPercentage = 0;
             this.m_Map.NumberOfPendingRequests = 1;

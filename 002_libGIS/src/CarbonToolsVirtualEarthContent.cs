@@ -157,8 +157,7 @@ namespace libGIS
             this.m_HandlerVirtualEarth.Abort();
 
             // Determine the best ZoomLevel for this BoundingBox
-            Int32 zoomLevel = GetBestZoomLevel();
-            this.m_SourceVirtualEarth.ZoomLevel = zoomLevel;
+            this.m_SourceVirtualEarth.ZoomLevel = GetBestZoomLevel();
             this.m_AllDataReceived = false;
             m_ProgressPercentage = 0;
             m_Map.NumberOfPendingRequests = 1;

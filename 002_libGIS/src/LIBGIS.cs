@@ -678,8 +678,7 @@ namespace libGIS
         /// </summary>
         public void SetLineColor(int lineColor)
         {
-            Color c = Color.FromArgb((lineColor & 0xff), ((lineColor & 0xff00) >> 8), ((lineColor & 0xff0000) >> 16));
-            LineColor = c;
+            LineColor = Color.FromArgb((lineColor & 0xff), ((lineColor & 0xff00) >> 8), ((lineColor & 0xff0000) >> 16));
         }
 
         /// <summary>
@@ -687,8 +686,7 @@ namespace libGIS
         /// </summary>
         public void SetFillColor(int fillColor)
         {
-            Color c = Color.FromArgb((fillColor & 0xff), ((fillColor & 0xff00) >> 8), ((fillColor & 0xff0000) >> 16));
-            FillColor = c;
+            FillColor = Color.FromArgb((fillColor & 0xff), ((fillColor & 0xff00) >> 8), ((fillColor & 0xff0000) >> 16));
         }
 
         /// <summary>
