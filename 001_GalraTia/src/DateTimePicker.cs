@@ -354,8 +354,7 @@ namespace GalraTia
         } // if
       } // if
 
-      Font font = Variant.ToFont(m_DisplayFont.get_Value(0));
-      m_DateTimePicker.Font = font;
+      m_DateTimePicker.Font = Variant.ToFont(m_DisplayFont.get_Value(0));
 
       // Every display path, predefined or custom, ends up as a custom .NET format string. Text
       // inside single quotes is shown literally.
@@ -574,12 +573,10 @@ namespace GalraTia
 
       try
       {
-        object dummy;
-        DateTime tvalue, newValue;
+        DateTime tvalue;
         bool isDefinedVar = false;
 
-        dummy = m_Value.get_Value(0);
-        if (Variant.ToDateTime(dummy,out tvalue))
+        if (Variant.ToDateTime(m_Value.get_Value(0),out tvalue))
         {
           isDefinedVar = true;
         } // if

@@ -457,8 +457,7 @@ namespace GalraTia
                     // Selection has changed; user selected a new date
                     if (m_ProcedureOnChange.IsSpecified(0))
                     {
-                        int[] empty = new int[0];
-                        m_ProcedureOnChange.Run(0, 0, empty, true);
+                        m_ProcedureOnChange.Run(0, 0, new int[0], true);
                     }
                 }
             }

@@ -205,8 +205,7 @@ namespace GalraTia
         {
             // The background colour is copied on every notification, not only when a property
             // changes.
-            Color backcolor = Color.FromArgb( m_Container.BackgroundColor );
-            trackBar.BackColor = backcolor;
+            trackBar.BackColor = Color.FromArgb( m_Container.BackgroundColor );
 
             // Each display property is applied only when reported changed, so unchanged settings
             // are not reset on data-only refreshes.
