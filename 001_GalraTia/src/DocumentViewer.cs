@@ -163,7 +163,7 @@ namespace GalraTia
                     {
                         // The document is not reloaded here, so DocumentCompleted will not fire
                         // and the navigation setting has to be applied directly.
-                        m_ApplyAllowNavigation();
+                        ApplyAllowNavigation();
                     }
                 }
                 else
@@ -176,21 +176,21 @@ namespace GalraTia
                 // default.
                 if (m_ContextMenu.IsChanged(0))
                 {
-                    int showDialog;
-                    if (!Variant.ToInt(m_ContextMenu.ValueOrDefault(0), out showDialog))
+                    int showContextMenu;
+                    if (!Variant.ToInt(m_ContextMenu.ValueOrDefault(0), out showContextMenu))
                     {
-                        showDialog = 1;
+                        showContextMenu = 1;
                     }
-                    m_Browser.IsWebBrowserContextMenuEnabled = (showDialog != 0);
+                    m_Browser.IsWebBrowserContextMenuEnabled = (showContextMenu != 0);
                 }
                 if (m_EnableScrollbars.IsChanged(0))
                 {
-                    int showDialog;
-                    if (!Variant.ToInt(m_EnableScrollbars.ValueOrDefault(0), out showDialog))
+                    int showScrollbars;
+                    if (!Variant.ToInt(m_EnableScrollbars.ValueOrDefault(0), out showScrollbars))
                     {
-                        showDialog = 1;
+                        showScrollbars = 1;
                     }
-                    m_Browser.ScrollBarsEnabled = (showDialog != 0);
+                    m_Browser.ScrollBarsEnabled = (showScrollbars != 0);
                 }
             }
             catch 
@@ -202,7 +202,7 @@ namespace GalraTia
         /// Unreadable values count as 1, so navigation stays allowed unless "No" (0) is set
         /// explicitly.
         /// </summary>
-        private void m_ApplyAllowNavigation()
+        private void ApplyAllowNavigation()
         {
             int navi;
             if (!Variant.ToInt(m_AllowNavigation.ValueOrDefault(0), out navi))
@@ -227,7 +227,7 @@ namespace GalraTia
               if (e.Url.ToString() != "about:blank")
               {
                 // If we go back to blank page, skip defining the new allow navigation - otherwise, we cannot go back to the original file anymore.
-                m_ApplyAllowNavigation();
+                ApplyAllowNavigation();
               }
 
                 // Update 'URL' parameter in Aimms to make sure that it is synced with the browser
