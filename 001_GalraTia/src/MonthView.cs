@@ -164,8 +164,8 @@ namespace GalraTia
             m_AppearanceStartOfWeek = m_DisplayCategory.AddSimpleProperty(PROP_DISPLAY_APPEARANCE_START_OF_WEEK,"First day of week",PropertyValueType.ValueTypeELEMENT, 0);
             // Keyword order matches the Day array in NotifyNewData, so the element index maps
             // straight onto the weekday, with 0 for Sunday.
-            string[] a = {"Sunday","Monday","Tuesday","Wednesday","Thursday","Friday","Saturday"};
-            m_AppearanceStartOfWeek.SetKeywords(a);
+            string[] weekdays = {"Sunday","Monday","Tuesday","Wednesday","Thursday","Friday","Saturday"};
+            m_AppearanceStartOfWeek.SetKeywords(weekdays);
             m_AppearanceStartOfWeek.SetDefault("Sunday");
             m_AppearanceScrollRate = m_DisplayCategory.AddSimpleProperty(PROP_DISPLAY_APPEARANCE_SCROLL_RATE,"Scroll rate",PropertyValueType.ValueTypeELEMENT, 0);
             m_AppearanceScrollRate.SetDefault(1);
@@ -200,17 +200,17 @@ namespace GalraTia
         
         public void NotifyNewData(int onlyDataChanged) 
         {
-            bool monthFirst;
+            bool showFlag;
 
-            // The local name monthFirst holds the "Show 'today'" and week-number flags here; an
+            // The local name showFlag holds the "Show 'today'" and week-number flags here; an
             // unreadable value falls back to the calendar's usual look.
             if (m_AppearanceShowToday.IsChanged(0))
             {
-                if (!Variant.ToBool(m_AppearanceShowToday.ValueOrDefault(0), out monthFirst))
+                if (!Variant.ToBool(m_AppearanceShowToday.ValueOrDefault(0), out showFlag))
                 {
-                    monthFirst = true;
+                    showFlag = true;
                 }
-                m_MonthCalendar.ShowToday = monthFirst;
+                m_MonthCalendar.ShowToday = showFlag;
             }
 
             bool showTodayCircle;
@@ -226,11 +226,11 @@ namespace GalraTia
 
             if (m_AppearanceShowWeekNumbers.IsChanged(0))
             {
-                if (!Variant.ToBool(m_AppearanceShowWeekNumbers.ValueOrDefault(0), out monthFirst))
+                if (!Variant.ToBool(m_AppearanceShowWeekNumbers.ValueOrDefault(0), out showFlag))
                 {
-                    monthFirst = false;
+                    showFlag = false;
                 }
-                m_MonthCalendar.ShowWeekNumbers = monthFirst;
+                m_MonthCalendar.ShowWeekNumbers = showFlag;
             }
 
             if (m_AppearanceStartOfWeek.IsChanged(0))
