@@ -524,11 +524,11 @@ namespace GalraTia
         if (addedBlanc)
         {
           bool isAMPM = false;
-          int value2;
+          int hourFormat;
 
-          if (!Variant.ToInt(m_DisplayTimeFormatHourFormat.get_Value(0), out value2)) value2=0;
+          if (!Variant.ToInt(m_DisplayTimeFormatHourFormat.get_Value(0), out hourFormat)) hourFormat=0;
           
-          if (value2==0) // 24H
+          if (hourFormat==0) // 24H
           {
           	int leadingZero;
           	// Keyword 0 is "Yes", so 0 selects the two-digit hour. The fallback 1 matches the
