@@ -949,7 +949,7 @@ namespace GalraTia
     {
       if (e.KeyCode == Keys.Tab)
       {
-        m_Container.NotifyKeyPress(9, e.Shift == true ? 1 : 0 );
+        m_Container.NotifyKeyPress((int)Keys.Tab, e.Shift == true ? 1 : 0 );
       } // if
     } // DateTimePicker_KeyDown
 
@@ -960,7 +960,7 @@ namespace GalraTia
         // Marking Tab as not an input key keeps the picker from taking it, so the host can move
         // focus. 9 is the Tab character code, and the second argument is 1 when Shift is held.
         e.IsInputKey = false;
-        m_Container.NotifyKeyPress(9, e.Shift == true ? 1 : 0 );
+        m_Container.NotifyKeyPress((int)Keys.Tab, e.Shift == true ? 1 : 0 );
       } // if
     } //DateTimePicker_PreviewKeyDown
 

@@ -394,13 +394,13 @@ namespace GalraTia
                 HandleNewSelection();
 
                 // Notify Aimms that a close is requested
-                m_Container.NotifyKeyPress(13, 0);
+                m_Container.NotifyKeyPress((int)Keys.Enter, 0);
             }
             else       
                 if (e.KeyChar == '\t')
             {
                 // Tab
-                m_Container.NotifyKeyPress(9, ((Control.ModifierKeys & Keys.Shift) == Keys.Shift)?1:0);            
+                m_Container.NotifyKeyPress((int)Keys.Tab, ((Control.ModifierKeys & Keys.Shift) == Keys.Shift)?1:0);            
                 // Marking Tab as handled stops the calendar from acting on it; the host gets the
                 // key with a flag of 1 when Shift is held.
                 e.Handled=true;
