@@ -172,59 +172,59 @@ namespace ProgrammingSupport
 			// step with the token IDs of the loaded language definition.
 			switch (tokenStream.Peek().ID)
 			{
-                case 42: // BEGIN COMMENT_SLASH_STAR
+                case BravozaTokenIds.MultiLineCommentStartToken: // BEGIN COMMENT_SLASH_STAR
                     outliningKey = "MultiLineComment";
                     tokenAction = OutliningNodeAction.Start;
                     break;
-                case 44: // END COMMENT_SLASH_STAR
+                case BravozaTokenIds.MultiLineCommentEndToken: // END COMMENT_SLASH_STAR
                     outliningKey = "MultiLineComment";
                     tokenAction = OutliningNodeAction.End;
                     break;
-                case 18: // BEGIN REPEAT
+                case BravozaTokenIds.RepeatStartToken: // BEGIN REPEAT
                     outliningKey = "CodeBlock";
                     tokenAction = OutliningNodeAction.Start;
                     break;
-                case 19: // END REPEAT
+                case BravozaTokenIds.EndRepeatStartToken: // END REPEAT
                     outliningKey = "CodeBlock";
                     tokenAction = OutliningNodeAction.End;
                     break;
-				case 14: // BEGIN FOR
+				case BravozaTokenIds.ForStartToken: // BEGIN FOR
 					outliningKey = "CodeBlock";
 					tokenAction = OutliningNodeAction.Start;
 					break;
-                case 15: // END FOR
+                case BravozaTokenIds.EndForStartToken: // END FOR
                     outliningKey = "CodeBlock";
                     tokenAction = OutliningNodeAction.End;
                     break;
-                case 16: // BEGIN WHILE
+                case BravozaTokenIds.WhileStartToken: // BEGIN WHILE
                     outliningKey = "CodeBlock";
                     tokenAction = OutliningNodeAction.Start;
                     break;
-                case 17: // END WHILE
+                case BravozaTokenIds.EndWhileStartToken: // END WHILE
                     outliningKey = "CodeBlock";
                     tokenAction = OutliningNodeAction.End;
                     break;
-                case 12: // BEGIN IF
+                case BravozaTokenIds.IfStartToken: // BEGIN IF
                     outliningKey = "CodeBlock";
                     tokenAction = OutliningNodeAction.Start;
                     break;
-                case 13: // END IF
+                case BravozaTokenIds.EndIfStartToken: // END IF
                     outliningKey = "CodeBlock";
                     tokenAction = OutliningNodeAction.End;
                     break;
-                case 20: // BEGIN SWITCH
+                case BravozaTokenIds.SwitchStartToken: // BEGIN SWITCH
                     outliningKey = "CodeBlock";
                     tokenAction = OutliningNodeAction.Start;
                     break;
-                case 21: // END SWITCH
+                case BravozaTokenIds.EndSwitchStartToken: // END SWITCH
                     outliningKey = "CodeBlock";
                     tokenAction = OutliningNodeAction.End;
                     break;
-                case 52: // BEGIN BRACE 
+                case BravozaTokenIds.BlockStartToken: // BEGIN BRACE 
                     outliningKey = "NestedBlock";
                     tokenAction = OutliningNodeAction.Start;
                     break;
-                case 53: // END BRACE
+                case BravozaTokenIds.EndBlockStartToken: // END BRACE
                     outliningKey = "NestedBlock";
                     tokenAction = OutliningNodeAction.End;
                     break;
@@ -304,10 +304,10 @@ namespace ProgrammingSupport
 				tokenStream = document.GetTokenStream(startToken);
 				// The search calls run before Position is read, so parseStartPos and parseEndPos
 				// are wherever they leave the stream, not the bare edited range.
-				TokenStreamSearcher.FindBackward(tokenStream, 5);
+				TokenStreamSearcher.FindBackward(tokenStream, BravozaTokenIds.SemiColonToken);
 				parseStartPos = tokenStream.Position;
 				tokenStream = document.GetTokenStream(endToken);
-				TokenStreamSearcher.FindForward(tokenStream, 5);
+				TokenStreamSearcher.FindForward(tokenStream, BravozaTokenIds.SemiColonToken);
 				parseEndPos = tokenStream.Position;
 				// A new stream is needed because the searches above moved the previous ones.
 				tokenStream = document.GetTokenStream(parseStartPos);
@@ -416,25 +416,25 @@ namespace ProgrammingSupport
 
             switch (ID)
             {
-                case 42: // multilinecomment
+                case BravozaTokenIds.MultiLineCommentStartToken: // multilinecomment
                     node.CollapsedText = "/*...*/";
                     break;
-                case 18: // repeat - end (l) repeat
+                case BravozaTokenIds.RepeatStartToken: // repeat - end (l) repeat
                     node.CollapsedText = "repeat...";
                     break;
-                case 14: // for - end (l) for
-                    node.CollapsedText = GetCollapsedText(node, "for", 6,"do");
+                case BravozaTokenIds.ForStartToken: // for - end (l) for
+                    node.CollapsedText = GetCollapsedText(node, "for", BravozaTokenIds.ReservedWordToken,"do");
                     break;
-                case 12: // if - end (l) if
-                    node.CollapsedText = GetCollapsedText(node, "if", 6, "then");
+                case BravozaTokenIds.IfStartToken: // if - end (l) if
+                    node.CollapsedText = GetCollapsedText(node, "if", BravozaTokenIds.ReservedWordToken, "then");
                     break;
-                case 16: // while
-                    node.CollapsedText = GetCollapsedText(node, "while", 6, "do");
+                case BravozaTokenIds.WhileStartToken: // while
+                    node.CollapsedText = GetCollapsedText(node, "while", BravozaTokenIds.ReservedWordToken, "do");
                     break;
-                case 20: // switch
+                case BravozaTokenIds.SwitchStartToken: // switch
                     node.CollapsedText = "switch...";
                     break;
-                case 52: // nested brace
+                case BravozaTokenIds.BlockStartToken: // nested brace
                     // The nested brace is noisy if we use ...
                     // Search back for declaration token or previous brace (we assume it is the end)
                     int k = baseId + 1;
@@ -446,14 +446,14 @@ namespace ProgrammingSupport
                     // When the first non-whitespace token after the brace has ID 38, the following
                     // tokens in lexical state 7 are concatenated, stopping before ID 41. If none
                     // qualify, the text stays empty.
-                    if (k < tokens.Count && tokens[k].ID == 38)
+                    if (k < tokens.Count && tokens[k].ID == BravozaTokenIds.CommentStartToken)
                     {
                         node.CollapsedText = "";
                         k++;
                         // Found a declaration... get all strings until the termination
-                        while (k < tokens.Count && tokens[k].LexicalState.ID == 7)
+                        while (k < tokens.Count && tokens[k].LexicalState.ID == BravozaStateIds.SingleLineCommentState)
                         {
-                            if (tokens[k].ID == 41)
+                            if (tokens[k].ID == BravozaTokenIds.CommentEndToken)
                             {
                                 break;
                             }
