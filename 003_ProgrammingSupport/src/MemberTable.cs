@@ -287,7 +287,7 @@ namespace ProgrammingSupport
 
 				// Members with an unknown scope are built but kept in no table. Duplicate names
 				// within one scope make Add throw.
-				switch ((int)arrayExternalScope[i])
+				switch (arrayExternalScope[i])
 				{
 				  case (int)SynGlobalAccess.ExternalMemberScopeFlags.Public:
 					  m_Public_Name2Member.Add(arrayExternalName[i], member);

@@ -1434,7 +1434,7 @@ namespace ProgrammingSupport {
                 if(abbrevLength < 0) { //shortcut should be long enough
                     return false;
                 }
-                string currentText = (string)syntaxEditor.Document.GetSubstring(wordBegin, abbrevLength);
+                string currentText = syntaxEditor.Document.GetSubstring(wordBegin, abbrevLength);
 
                 CodeSnippetFolder folder = SynEditControlManagerImpl.Singleton().CodeSnippetFolder;
 

@@ -616,7 +616,7 @@ namespace ProgrammingSupport
          // and then restores the stream position.
          if(nDistance>=m_nMaxCache)
              throw new InvalidOperationException("too large lookahead");
-         if  (m_nActiveCache < (int)nDistance) 
+         if  (m_nActiveCache < nDistance) 
          {
              int iSavePos=tokenStream.Position;
              m_nActiveCache=-1;
@@ -640,7 +640,7 @@ namespace ProgrammingSupport
                        m_arrayLookAheadCache[this.m_nActiveCache] = new LookAheadItem();
                        m_arrayLookAheadCache[this.m_nActiveCache].ID = pToken.ID;
                }
-             }while (this.m_nActiveCache < (int)nDistance);
+             }while (this.m_nActiveCache < nDistance);
 
                 tokenStream.Position=iSavePos;
          }
