@@ -533,7 +533,7 @@ namespace ProgrammingSupport {
                 if(m_callBack.getProfilerMarginData(e.DocumentLineIndex, out ColumnData)) {
                     // The same separator set that setProfilerMarginFormat uses, so the data fields
                     // line up with the format columns.
-                    char[] chSeparator = { (char)124, (char)58, '\t' };
+                    char[] chSeparator = { '|', ':', '\t' };
 
                     System.Collections.IEnumerator strArrayIterator = ColumnData.Split(chSeparator).GetEnumerator();
                     columnNr = 0;
@@ -2558,7 +2558,7 @@ namespace ProgrammingSupport {
         /// </summary>
         [System.Runtime.InteropServices.ComVisibleAttribute(true)]
         public void setProfilerMarginFormat(string format, out int width) {
-            char[] chArray = { (char)124, (char)58, '\t' };
+            char[] chArray = { '|', ':', '\t' };
 
             string[] profilerFormat;
             // Measuring uses the margin font, so this must be called after the font settings have
