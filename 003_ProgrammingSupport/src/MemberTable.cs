@@ -164,20 +164,20 @@ namespace ProgrammingSupport
 			switch ( cs )
 			{
 				case CompletionScope.Property:
-					foreach (var memberTable in m_Property_Name2Member)
+					foreach (var entry in m_Property_Name2Member)
 					{
 						Member member = null;
-						if (srcTable.lookupProperty(memberTable.Key, ref member))
+						if (srcTable.lookupProperty(entry.Key, ref member))
 						{
 							list.Remove(member.m_MemberListItem);
 						}
 					}
 					break;
 				case CompletionScope.Unit:
-					foreach (var memberTable in m_Unit_Name2Member)
+					foreach (var entry in m_Unit_Name2Member)
 					{
 						Member member = null;
-						if (srcTable.lookupUnit(memberTable.Key, ref member))
+						if (srcTable.lookupUnit(entry.Key, ref member))
 						{
 							list.Remove(member.m_MemberListItem);
 						}
@@ -185,40 +185,40 @@ namespace ProgrammingSupport
 
 					break;
 				case CompletionScope.Private:
-					foreach (var memberTable in m_Argument_Name2Member)
+					foreach (var entry in m_Argument_Name2Member)
 					{
 						Member member = null;
 						// Arguments are looked up as tokens in srcTable, so a source match may be
 						// a public, private or argument member.
-						if (srcTable.lookupToken(memberTable.Key, true, ref member))
+						if (srcTable.lookupToken(entry.Key, true, ref member))
 						{
 							list.Remove(member.m_MemberListItem);
 						}
 					}
 
-					foreach (var memberTable in m_Public_Name2Member)
+					foreach (var entry in m_Public_Name2Member)
 					{
 						Member member = null;
-						if (srcTable.lookupToken(memberTable.Key, true, ref member))
+						if (srcTable.lookupToken(entry.Key, true, ref member))
 						{
 							list.Remove(member.m_MemberListItem);
 						}
 					}
 
-					foreach (var memberTable in m_Private_Name2Member)
+					foreach (var entry in m_Private_Name2Member)
 					{
 						Member member = null;
-						if (srcTable.lookupToken(memberTable.Key, true, ref member))
+						if (srcTable.lookupToken(entry.Key, true, ref member))
 						{
 							list.Remove(member.m_MemberListItem);
 						}
 					}
 					break;
 				case CompletionScope.Public:
-					foreach (var memberTable in m_Public_Name2Member)
+					foreach (var entry in m_Public_Name2Member)
 					{
 						Member member = null;
-						if (srcTable.lookupToken(memberTable.Key, true, ref member))
+						if (srcTable.lookupToken(entry.Key, true, ref member))
 						{
 							list.Remove(member.m_MemberListItem);
 						}
