@@ -506,8 +506,8 @@ namespace ProgrammingSupport {
         private void syntaxEditor_UserMarginMouseHover(object sender, UserMarginMouseEventArgs e) {
             // The start offset of the hovered display line gives the document line, so every
             // wrapped part of one line reports the same line index.
-            int docLineNr = e.View.DisplayLines[e.DisplayLineIndex].StartOffset;
-            int lineIndex = e.View.SyntaxEditor.Document.Lines.IndexOf(docLineNr);
+            int displayLineStartOffset = e.View.DisplayLines[e.DisplayLineIndex].StartOffset;
+            int lineIndex = e.View.SyntaxEditor.Document.Lines.IndexOf(displayLineStartOffset);
             string infoText = "";
 
             if(m_callBack.getProfilerMarginTooltipText(lineIndex, out infoText)) {
