@@ -83,12 +83,12 @@ namespace ProgrammingSupport {
                         context.SyntaxEditor.IntelliPrompt.InfoTip.Tag= 0;  // to prevent recursive processing if Hide leads to another Execute
 				        context.SyntaxEditor.IntelliPrompt.InfoTip.Hide();
                     }
-                    InfoTipContext teller = curCtx;
+                    InfoTipContext poppedCtx = curCtx;
                     curCtx= curCtx.Prev;
                     ctxPopped= true;
                     // The dropped context is unlinked from its parent so it no longer holds onto
                     // the outer chain.
-                    teller.Prev = null;
+                    poppedCtx.Prev = null;
                 }
 
                 if (curCtx != null)
