@@ -159,11 +159,11 @@ namespace ProgrammingSupport {
         /// </summary>
         protected void UpdateAccessorTree() {
             if(m_callBack != null) {
-                UInt64 ExternalMemberID;
+                UInt64 externalMemberID;
                 UInt64[] AccessorMemberIDs;
 
-                m_callBack.GetAccessorTree(out ExternalMemberID, out AccessorMemberIDs);
-                m_cached_ExternalMemberID = ExternalMemberID;
+                m_callBack.GetAccessorTree(out externalMemberID, out AccessorMemberIDs);
+                m_cached_ExternalMemberID = externalMemberID;
                 m_cached_accessorNodes = new MemberTable[AccessorMemberIDs.Length];
 
                 for(int i = 0; i < AccessorMemberIDs.Length; i++) {
