@@ -382,7 +382,7 @@ namespace ProgrammingSupport {
                     // move.
                     if(Uri.TryCreate(linkText, UriKind.Absolute, out linkUri) &&
                         (linkUri.Scheme == Uri.UriSchemeHttp || linkUri.Scheme == Uri.UriSchemeHttps)) {
-                        Process proc = Process.Start(linkUri.AbsoluteUri);
+                        Process.Start(linkUri.AbsoluteUri);
                     }
                 }
             }

@@ -570,7 +570,7 @@ public class SynEditControlManagerImpl : SyntaxSupport
 		
 		try
 		{
-			SynEditControl m_synEditControl = new SynEditControl();
+			new SynEditControl();
 		}
 		catch(System.Exception e)
 		{
